@@ -40,6 +40,7 @@ namespace EstimaDLL
                 _IsValid = true;
             }
         }
+        [RGiesecke.DllExport.DllExport("XMLStructCompute", System.Runtime.InteropServices.CallingConvention.StdCall)]
         private static String XMLStructCompute(double vScaleX, double vScaleY, String vGroupStructure, String vXMLStruct, String vFolDigitizerData)
         {
             String vResultXMLStruct = "";

@@ -1,0 +1,12 @@
+#!/bin/bash
+# Installs what is missing (Debian's Mono and xvfb), builds every project and runs all tests under Mono.
+set -e
+cd "$(dirname "$0")"
+PACKAGES="mono-devel libmono-system-windows-forms4.0-cil libmono-system-servicemodel4.0a-cil libmono-system-runtime-serialization4.0-cil xvfb xauth xdg-utils"
+if ! dpkg -s $PACKAGES >/dev/null 2>&1; then
+  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $PACKAGES >/dev/null
+fi
+dotnet build BackEnd.slnx -nologo -v q
+RUNNER=$(find ~/.nuget/packages/xunit.runner.console -name xunit.console.exe -path '*net48*' | head -1)
+export MONO_IOMAP=all
+xvfb-run -a mono "$RUNNER" tests/bin/Debug/net48/Tests.dll -xml tests/bin/TestResults.xml -noshadow "$@"
