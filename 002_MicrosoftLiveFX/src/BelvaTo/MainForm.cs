@@ -20,6 +20,7 @@ using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using System.Net.Mail;
 using System.Diagnostics;
+using System.Configuration;
 
 namespace BelvaTo
 {
@@ -67,9 +68,9 @@ namespace BelvaTo
 		/// location; the application then exits.
 		/// </summary>
 		private string nocustomernumbermessage = "Please assure that your Customer Number is entered into\nthe Obvavo Settings category 'User Information'. If\nyou do not have a Customer Number, you can sign up for a\nfree trial by going to www.vendor.example and clicking \nthe download button at the top. If you do not want a \nCustomer Number and just want to be an Affiliate, goto\nwww.vendor.example and click 'Become A Partner' on the left.";
-		private string emailpreviewpage = "http://www.vendor.example/tellafriend/sendemails.php";
-		private string createautoaffiliatepage = "http://www.vendor.example/php/autoaffiliate.php";
-		private string referral_terms_and_conditions_url = "http://www.vendor.example/affiliate-program/affiliate-terms-and-conditions-2.html";
+		private string emailpreviewpage = ConfigurationManager.AppSettings["emailpreviewpage"] ?? "http://www.vendor.example/tellafriend/sendemails.php";
+		private string createautoaffiliatepage = ConfigurationManager.AppSettings["createautoaffiliatepage"] ?? "http://www.vendor.example/php/autoaffiliate.php";
+		private string referral_terms_and_conditions_url = ConfigurationManager.AppSettings["referral_terms_and_conditions_url"] ?? "http://www.vendor.example/affiliate-program/affiliate-terms-and-conditions-2.html";
 
 		
 		public MainForm() {
@@ -169,7 +170,7 @@ namespace BelvaTo
 				
 				Microsoft.LiveFX.Client.LiveOperatingEnvironment env = new Microsoft.LiveFX.Client.LiveOperatingEnvironment();
 
-      			string AppDomain = "https://user-ctp.windows.net/";
+      			string AppDomain = ConfigurationManager.AppSettings["ServiceUrl"] ?? "https://user-ctp.windows.net/";
       			
       			string token = Microsoft.LiveFX.ResourceModel.WindowsLiveIdentityExtension.GetWindowsLiveAuthenticationToken(new NetworkCredential(txtusername.Text, txtpassword.Text, AppDomain));
 
@@ -670,9 +671,9 @@ namespace BelvaTo
 					}
 					
 					foreach(String profiledir in System.IO.Directory.GetDirectories(thunderbirdprofilesdir)){
-						// The profile name is the text after the last backslash; an empty name is
-						// shown as "Default".
-						string test = profiledir.Substring(profiledir.LastIndexOf("\\")+1);
+						// The profile name is the folder's own name (after the last path separator);
+						// an empty name is shown as "Default".
+						string test = Path.GetFileName(profiledir);
 						if(test == ""){
 							test = "Default";
 						}

@@ -611,7 +611,7 @@ namespace Outlook
   {
    // Runs the class's finalization cleanup directly, then SuppressFinalize stops the garbage
    // collector from running it a second time.
-   Finalize();
+   typeof(ApplicationEvents_10_EventProvider).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
    GC.SuppressFinalize(this);
   }
  } // class ApplicationEvents_10_EventProvider

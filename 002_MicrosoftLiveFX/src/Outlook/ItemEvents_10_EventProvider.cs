@@ -960,7 +960,7 @@ namespace Outlook
 		/// </summary>
 		public void Dispose()
 		{
-			Finalize();
+			typeof(ItemEvents_10_EventProvider).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
 			System.GC.SuppressFinalize(this);
 		}
 	}
