@@ -13,7 +13,6 @@ using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
 using System.ServiceModel.Syndication;
 using Microsoft.LiveFX.ResourceModel.Description;
-using Microsoft.LiveFX.ResourceModel.Services;
 
 namespace Microsoft.LiveFX.ResourceModel
 {
@@ -24,7 +23,7 @@ namespace Microsoft.LiveFX.ResourceModel
     public sealed class ContactResource : Resource
     {
         /// <summary>
-        /// Filled once, by the static constructor, with the EntityDescriptions entry for this type.
+        /// Description of this resource type; nothing here fills it.
         /// </summary>
         private static ResourceDescription Description;
 
@@ -41,11 +40,6 @@ namespace Microsoft.LiveFX.ResourceModel
         /// categories and start null until Tags or LoadSyndicationCategory creates the list.
         /// </summary>
         private List<ContactTag> tags;
-
-        static ContactResource()
-        {
-            Description = EntityDescriptions.GetDescription(typeof(ContactResource));
-        }
 
         /// <summary>
         /// Initializes a new instance of the ContactResource class.

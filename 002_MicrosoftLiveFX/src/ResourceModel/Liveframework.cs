@@ -325,7 +325,7 @@ namespace Microsoft.LiveFX.ResourceModel
         /// DataContract serializers do not run constructors, so an instance read back from XML or
         /// JSON is never given a value here.
         /// </summary>
-        private readonly Microsoft.Web.AtomPub.ServiceDocument underlyingDocument;
+        private readonly System.ServiceModel.Syndication.ServiceDocument underlyingDocument;
 
         [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Name="ProvisionedUser")]
         internal Microsoft.LiveFX.ResourceModel.ProvisionedUser provisionedUser;
@@ -371,7 +371,7 @@ namespace Microsoft.LiveFX.ResourceModel
         /// workspace with at least one collection, otherwise ArgumentException is thrown. Only
         /// Workspaces[0] is read; any further workspaces are ignored.
         /// </summary>
-        public MeshResource(Microsoft.Web.AtomPub.ServiceDocument document)
+        public MeshResource(System.ServiceModel.Syndication.ServiceDocument document)
         {
             if ((document == null))
             {
@@ -387,7 +387,7 @@ namespace Microsoft.LiveFX.ResourceModel
             }
             this.underlyingDocument = document;
             this.baseUri = document.BaseUri;
-            Microsoft.Web.AtomPub.Workspace workspace = document.Workspaces[0];
+            System.ServiceModel.Syndication.Workspace workspace = document.Workspaces[0];
             // When the workspace has element extensions, only the first one is read, as a
             // ProvisionedUser, and a null result rejects the document. With no extensions
             // provisionedUser stays null and no error is raised.
@@ -405,7 +405,7 @@ namespace Microsoft.LiveFX.ResourceModel
             // ignored. Each matched collection stores its base-relative link and then its
             // expansion under that same key, which is why LoadResourceCollectionFromExpansion
             // relativizes its argument the same way before looking it up.
-            foreach (Microsoft.Web.AtomPub.ResourceCollection collection in workspace.Collections)
+            foreach (System.ServiceModel.Syndication.ResourceCollectionInfo collection in workspace.Collections)
             {
                 string title;
                 title = collection.Title.Text.ToString();
@@ -413,37 +413,37 @@ namespace Microsoft.LiveFX.ResourceModel
                 {
                     if ((title == "Devices"))
                     {
-                        this.devicesLink = Resource.MakeBaseRelativeUrl(this.BaseUri, collection.Uri);
+                        this.devicesLink = Resource.MakeBaseRelativeUrl(this.BaseUri, collection.Link);
                         this.LoadExpansion(this.devicesLink, collection.ElementExtensions);
                         continue;
                     }
                     if ((title == "News"))
                     {
-                        this.newsFeedLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
+                        this.newsFeedLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
                         this.LoadExpansion(this.newsFeedLink, collection.ElementExtensions);
                         continue;
                     }
                     if ((title == "InstalledApplications"))
                     {
-                        this.installedApplicationsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
+                        this.installedApplicationsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
                         this.LoadExpansion(this.installedApplicationsLink, collection.ElementExtensions);
                         continue;
                     }
                     if ((title == "Applications"))
                     {
-                        this.applicationsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
+                        this.applicationsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
                         this.LoadExpansion(this.applicationsLink, collection.ElementExtensions);
                         continue;
                     }
                     if ((title == "NotificationQueues"))
                     {
-                        this.notificationQueuesLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
+                        this.notificationQueuesLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
                         this.LoadExpansion(this.notificationQueuesLink, collection.ElementExtensions);
                         continue;
                     }
                     if ((title == "MeshObjects"))
                     {
-                        this.meshObjectsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
+                        this.meshObjectsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
                         this.LoadExpansion(this.meshObjectsLink, collection.ElementExtensions);
                         continue;
                     }
@@ -565,8 +565,7 @@ namespace Microsoft.LiveFX.ResourceModel
         /// </summary>
         public static Microsoft.LiveFX.ResourceModel.MeshResource LoadFromAtom10(System.Xml.XmlReader reader)
         {
-            Microsoft.Web.AtomPub.ServiceDocument serviceDocument = new Microsoft.Web.AtomPub.ServiceDocument();
-            serviceDocument.ReadFrom(reader);
+            System.ServiceModel.Syndication.ServiceDocument serviceDocument = System.ServiceModel.Syndication.ServiceDocument.Load(reader);
             return new MeshResource(serviceDocument);
         }
         
@@ -604,7 +603,7 @@ namespace Microsoft.LiveFX.ResourceModel
         /// Same as calling the constructor. The result wraps the given document instance itself, so
         /// later changes to that document show up in SaveAsAtom10 and ToServiceDocument.
         /// </summary>
-        public static Microsoft.LiveFX.ResourceModel.MeshResource FromServiceDocument(Microsoft.Web.AtomPub.ServiceDocument document)
+        public static Microsoft.LiveFX.ResourceModel.MeshResource FromServiceDocument(System.ServiceModel.Syndication.ServiceDocument document)
         {
             Microsoft.LiveFX.ResourceModel.MeshResource meshResource = new Microsoft.LiveFX.ResourceModel.MeshResource(document);
             return meshResource;
@@ -646,10 +645,10 @@ namespace Microsoft.LiveFX.ResourceModel
         /// </summary>
         public void SaveAsAtom10(System.Xml.XmlWriter writer)
         {
-            this.underlyingDocument.WriteTo(writer);
+            this.underlyingDocument.Save(writer);
         }
         
-        public Microsoft.Web.AtomPub.ServiceDocument ToServiceDocument()
+        public System.ServiceModel.Syndication.ServiceDocument ToServiceDocument()
         {
             return this.underlyingDocument;
         }

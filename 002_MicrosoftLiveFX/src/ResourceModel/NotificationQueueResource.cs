@@ -23,13 +23,7 @@ namespace Microsoft.LiveFX.ResourceModel
         /// <summary>
         /// ResourceDescription of NotificationQueue.
         /// </summary>
-        private static ResourceDescription Description = new ResourceDescription(
-            Resource.BaseDescription.Name,
-            typeof(NotificationQueueResource),
-            typeof(Resource),
-            true,
-            null)
-            .AddProperty(new LinkPropertyDescription("NotificationsLink", "LiveFX/Notifications"));
+        private static ResourceDescription Description;
 
         /// <summary>
         /// Address used to get new notification.

@@ -56,13 +56,7 @@ namespace Microsoft.LiveFX.ResourceModel
         /// <summary>
         /// Resource description for a notification.
         /// </summary>
-        private static ResourceDescription Description = new ResourceDescription(
-            Resource.BaseDescription.Name,
-            typeof(NotificationResource),
-            typeof(Resource),
-            true,
-            null)
-            .AddProperty(new LinkPropertyDescription("ResourceLink", "LiveFX/Resource"));
+        private static ResourceDescription Description;
 
         /// <summary>
         /// The resource link.

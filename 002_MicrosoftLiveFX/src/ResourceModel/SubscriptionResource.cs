@@ -22,12 +22,9 @@ namespace Microsoft.LiveFX.ResourceModel
     public sealed class SubscriptionResource : Resource
     {
         /// <summary>
-        /// Pairs the NotificationQueueLink property with the LiveFX/Notifications relation in the
-        /// resource description.
+        /// Description of this resource type; nothing here fills it.
         /// </summary>
-        private static ResourceDescription Description = new
-            ResourceDescription(Resource.BaseDescription.Name, typeof(SubscriptionResource), typeof(Resource), true, null)
-            .AddProperty(new LinkPropertyDescription("NotificationQueueLink", "LiveFX/Notifications"));
+        private static ResourceDescription Description;
 
         /// <summary>
         /// Notification queue link.

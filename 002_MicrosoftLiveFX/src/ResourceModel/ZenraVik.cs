@@ -20,13 +20,11 @@ namespace Microsoft.LiveFX.ResourceModel {
     using System.ServiceModel;
     using System.ServiceModel.Description;
     using System.ServiceModel.Syndication;
-    using System.ServiceModel.Web;
     using System.Text;
     using System.Xml;
     using Microsoft.LiveFX;
     using Microsoft.LiveFX.ResourceModel;
     using Microsoft.LiveFX.ResourceModel.Description;
-    using Microsoft.Web.AtomPub;
     [DataContract(Namespace="http://user.windows.net", Name="MeshObjectActivity")]
     public sealed class MeshObjectActivityResource : Resource {
         [DataMember(EmitDefaultValue=false, Name="MaxAge")]
@@ -251,11 +249,11 @@ namespace Microsoft.LiveFX.ResourceModel {
             // Only a collection whose title is exactly "MeshObjects" (case-sensitive) is used. Its
             // link is stored relative to the document base, and the expansion cached for it is
             // stored under that same relative URL.
-            foreach (Microsoft.Web.AtomPub.ResourceCollection collection in plan.Collections) {
+            foreach (System.ServiceModel.Syndication.ResourceCollectionInfo collection in plan.Collections) {
                 string entryName = collection.Title.Text.ToString();
                 if ((entryName != null) 
                             && (entryName == "MeshObjects")) {
-                    this.meshObjectsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
+                    this.meshObjectsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
                     this.LoadExpansion(this.meshObjectsLink, collection.ElementExtensions);
                 }
             }
@@ -279,8 +277,7 @@ namespace Microsoft.LiveFX.ResourceModel {
         /// applies.
         /// </summary>
         public static FederatedStorageResource LoadFromAtom10(XmlReader reader) {
-            ServiceDocument tempServiceDocument = new ServiceDocument();
-            tempServiceDocument.ReadFrom(reader);
+            ServiceDocument tempServiceDocument = ServiceDocument.Load(reader);
             return new FederatedStorageResource(tempServiceDocument);
         }
         public static FederatedStorageResource LoadFromPlainOldXml(XmlReader reader) {
@@ -323,7 +320,7 @@ namespace Microsoft.LiveFX.ResourceModel {
         /// JSON deserialization holds none.
         /// </summary>
         public void SaveAsAtom10(XmlWriter writer) {
-            this.underlyingDocument.WriteTo(writer);
+            this.underlyingDocument.Save(writer);
         }
         public ServiceDocument ToServiceDocument() {
             return this.underlyingDocument;

@@ -178,10 +178,10 @@ namespace Microsoft.LiveFX.ResourceModel.Description
         {
             get
             {
-                Attribute[] attribs = (Attribute[])this.authentication.GetType().GetCustomAttributes(typeof(DataMemberAttribute), true);
+                Attribute[] attribs = (Attribute[])this.authentication.GetType().GetField(this.authentication.ToString()).GetCustomAttributes(typeof(EnumMemberAttribute), true);
                 if (attribs != null && attribs.Length > 0)
                 {
-                    return ((DataMemberAttribute)attribs[0]).Name;
+                    return ((EnumMemberAttribute)attribs[0]).Value;
                 }
                 return null;
             }
@@ -605,7 +605,7 @@ namespace Microsoft.LiveFX.ResourceModel.Description
                 List<string> medias = new List<string>();
                 foreach (MediaType m in this.mediaTypes)
                 {
-                    Attribute[] attribs = (Attribute[])m.GetType().GetCustomAttributes(typeof(EnumMemberAttribute), true);
+                    Attribute[] attribs = (Attribute[])m.GetType().GetField(m.ToString()).GetCustomAttributes(typeof(EnumMemberAttribute), true);
                     if (attribs != null && attribs.Length > 0 && attribs[0] is EnumMemberAttribute)
                     {
                         EnumMemberAttribute member = attribs[0] as EnumMemberAttribute;
@@ -624,7 +624,7 @@ namespace Microsoft.LiveFX.ResourceModel.Description
                 List<System.Net.HttpStatusCode> statusCodes = new List<System.Net.HttpStatusCode>();
                 foreach (StatusCodes code in this.supportedStatusCodes)
                 {
-                    System.Net.HttpStatusCode httpCode = (System.Net.HttpStatusCode)Convert.ChangeType(code, typeof(System.Net.HttpStatusCode), null);
+                    System.Net.HttpStatusCode httpCode = (System.Net.HttpStatusCode)Convert.ChangeType(code, typeof(int), null);
                     statusCodes.Add(httpCode);
                 }
 
@@ -639,7 +639,7 @@ namespace Microsoft.LiveFX.ResourceModel.Description
                 List<System.Net.HttpRequestHeader> headers = new List<System.Net.HttpRequestHeader>();
                 foreach (RequestHeader header in this.supportedRequestHeaders)
                 {
-                    System.Net.HttpRequestHeader httpHeader = (System.Net.HttpRequestHeader)Convert.ChangeType(header, typeof(System.Net.HttpRequestHeader));
+                    System.Net.HttpRequestHeader httpHeader = (System.Net.HttpRequestHeader)Convert.ChangeType(header, typeof(int));
                     headers.Add(httpHeader);
                 }
 
@@ -654,7 +654,7 @@ namespace Microsoft.LiveFX.ResourceModel.Description
                 List<System.Net.HttpResponseHeader> headers = new List<System.Net.HttpResponseHeader>();
                 foreach (ResponseHeader header in this.supportedResponseHeaders)
                 {
-                    System.Net.HttpResponseHeader httpHeader = (System.Net.HttpResponseHeader)Convert.ChangeType(header, typeof(System.Net.HttpResponseHeader));
+                    System.Net.HttpResponseHeader httpHeader = (System.Net.HttpResponseHeader)Convert.ChangeType(header, typeof(int));
                     headers.Add(httpHeader);
                 }
 

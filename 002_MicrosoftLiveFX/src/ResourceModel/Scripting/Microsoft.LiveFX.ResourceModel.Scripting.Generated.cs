@@ -8,6 +8,8 @@
  * OnWebOperationCompleted that takes the pending WebOperation, checks its status and stores the
  * typed response. SequenceStatement schedules its children one at a time through the executor,
  * advances an index on each completion callback, and stops with Faulting when a child faults.
+ * SynchronizeResourceCollectionStatement posts a collection of data entries for feed
+ * synchronization and keeps the feed the service returns as its typed response.
  */
 namespace Microsoft.LiveFX.ResourceModel.Scripting
 {
@@ -22,7 +24,6 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
     using System.Xml.Serialization;
     using System.Runtime.Serialization;
     using System.ServiceModel;
-    using System.ServiceModel.Web;
     using System.ServiceModel.Syndication;
     using Microsoft.LiveFX.ResourceModel.Scripting;
     using Microsoft.LiveFX.ResourceModel.Scripting.Runtime;
@@ -654,6 +655,90 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
 
             // Both successful paths report Closed; failures leave only by the exception above.
             return StatementExecutionStatus.Closed;
+        }
+    }
+
+    /// <summary>
+    /// Represents a Web request that synchronizes a collection of data entries with the collection at the specified endpoint.
+    /// </summary>
+    [DataContract(Name = "SynchronizeResourceCollection", Namespace = "http://user.windows.net")]
+    public sealed class SynchronizeResourceCollectionStatement : WebOperationStatement
+    {
+        internal SynchronizeResourceCollectionStatement()
+        {
+        }
+
+        internal SynchronizeResourceCollectionStatement(string name, Uri collectionUrl, ResourceCollection<DataEntryResource> request, IDictionary<string, string> requestHeaders, bool throwOnError, params StatementBinding[] bindings)
+            : base(name, collectionUrl, request, requestHeaders, throwOnError, bindings)
+        {
+        }
+
+        /// <summary>
+        /// Gets the Url of the collection to which the entries are posted.
+        /// </summary>
+        [DataMember(Name = "CollectionUrl", EmitDefaultValue = false)]
+        public Uri CollectionUrl
+        {
+            get { return this.TargetUrl; }
+            internal set { this.TargetUrl = value; }
+        }
+
+        /// <summary>
+        /// Gets the entries to synchronize.
+        /// </summary>
+        public ResourceCollection<DataEntryResource> Request
+        {
+            get { return (ResourceCollection<DataEntryResource>)this.request; }
+            internal set { this.request = value; }
+        }
+
+        /// <summary>
+        /// Gets the synchronized collection the service returned.
+        /// </summary>
+        public ResourceCollection<DataEntryResource> Response
+        {
+            get { return (ResourceCollection<DataEntryResource>)this.response; }
+            internal set { this.response = value; }
+        }
+
+        internal override WebOperationType WebOperationType
+        {
+            get { return WebOperationType.PostCollection; }
+        }
+
+        internal override Type ResponseResourceType
+        {
+            get { return typeof(ResourceCollection<DataEntryResource>); }
+        }
+
+        internal override ReadOnlyCollection<ValidationError> Validate(ValidationContext context)
+        {
+            List<ValidationError> validationErrors = new List<ValidationError>(base.Validate(context));
+
+            if (this.CollectionUrl == null && this.FindPropertyBinding("CollectionUrl") == null)
+            {
+                validationErrors.Add(new ValidationError(this, string.Format("'{0}' property cannot be empty and needs a valid value specified.", "CollectionUrl")));
+            }
+
+            if (this.Request == null && this.FindPropertyBinding("Request") == null)
+            {
+                validationErrors.Add(new ValidationError(this, string.Format("'{0}' property cannot be empty and needs a valid value specified.", "Request")));
+            }
+
+            return validationErrors.AsReadOnly();
+        }
+
+        // This is called on the work-item thread.
+        internal override StatementExecutionStatus OnWebOperationCompleted()
+        {
+            // The service answers with the synchronized feed; it is wrapped as the typed collection
+            // before the base handling stores it as the response.
+            if (this.WebOperation != null && this.WebOperation.ResponseBody is SyndicationFeed)
+            {
+                this.WebOperation.ResponseBody = new ResourceCollection<DataEntryResource>((SyndicationFeed)this.WebOperation.ResponseBody);
+            }
+
+            return base.OnWebOperationCompleted();
         }
     }/// <summary>
     /// Represents a Web request to read a single entry at the specified endpoint.

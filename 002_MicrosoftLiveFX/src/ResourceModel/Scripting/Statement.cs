@@ -22,7 +22,6 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Xml;
 using Microsoft.LiveFX.ResourceModel.Scripting.Runtime;
-using Microsoft.LiveFX.ResourceModel.Scripting.Services.Json;
 
 namespace Microsoft.LiveFX.ResourceModel.Scripting
 {
@@ -413,7 +412,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
         /// </summary>
         /// <param name="message">The message to trace.</param>
         /// <param name="isError">Set to <c>true</c> if trace is an error.</param>
-        internal void Trace(string message, bool isError)
+        internal void Trace(string message, bool isError = false)
         {
             // Only trace if we have a tracing service.
             if (this.tracingService != null)

@@ -7,7 +7,8 @@
  * cookies and error onto the statement and converts any body into the subclass's expected response
  * type. Subclasses choose only the operation type, the response type, and the property name under
  * which the shared target URL is serialized and validated. Settable options are frozen once the
- * statement is compiled.
+ * statement is compiled. The update statements send a changed resource to its own SelfLink, or
+ * the content of an external media URL to an existing media resource.
  */
 namespace Microsoft.LiveFX.ResourceModel.Scripting
 {
@@ -937,6 +938,202 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
             }
 
             return errors.AsReadOnly();
+        }
+
+        #endregion Methods
+    }
+
+    /// <summary>
+    /// Provides functionality to update an Any Resource using web operation over Live Resource Model.
+    /// </summary>
+    /// <typeparam name="TResource">The type of the resource.</typeparam>
+    [DataContract(Name = "UpdateResourceOf{0}", Namespace = "http://user.windows.net")]
+    public sealed class UpdateResourceStatement<TResource> : WebOperationStatement where TResource : Resource, new()
+    {
+        #region Constructors
+
+        internal UpdateResourceStatement()
+        {
+        }
+
+        /// <summary>
+        /// Takes no URL: the entry is updated at the address the request resource carries.
+        /// </summary>
+        internal UpdateResourceStatement(string name, TResource request, IDictionary<string, string> requestHeaders, bool throwOnError, params StatementBinding[] bindings)
+            : base(name, null, request, requestHeaders, throwOnError, bindings)
+        {
+        }
+
+        #endregion Constructors
+
+        #region Public properties
+
+        /// <summary>
+        /// Gets the resource, with its changes, to update.
+        /// </summary>
+        public TResource Request
+        {
+            get { return (TResource)this.request; }
+            internal set { this.request = value; }
+        }
+
+        /// <summary>
+        /// Gets the response from web operation as a resource instance.
+        /// </summary>
+        public TResource Response
+        {
+            get { return (TResource)this.response; }
+            internal set { this.response = value; }
+        }
+
+        #endregion Public Properties
+
+        #region Properties
+
+        internal override WebOperationType WebOperationType
+        {
+            get { return WebOperationType.UpdateEntry; }
+        }
+
+        internal override Type ResponseResourceType
+        {
+            get { return typeof(TResource); }
+        }
+
+        #endregion Properties
+
+        #region Methods
+
+        internal override ReadOnlyCollection<ValidationError> Validate(ValidationContext context)
+        {
+            List<ValidationError> errors = new List<ValidationError>(base.Validate(context));
+
+            if (this.Request == null && FindPropertyBinding("Request") == null)
+            {
+                errors.Add(new ValidationError(this, string.Format("'{0}' property cannot be empty and needs a valid value specified.", "Request")));
+            }
+
+            return errors.AsReadOnly();
+        }
+
+        /// <summary>
+        /// The target is the request's SelfLink, read when the statement runs so that a bound
+        /// request is used.
+        /// </summary>
+        internal override WebOperation CreateWebOperation()
+        {
+            return new WebOperation(this, this.WebOperationType, this.Request.SelfLink, this.request);
+        }
+
+        #endregion Methods
+    }
+
+    /// <summary>
+    /// Provides functionality to update a MediaResource using web operation over Live Resource Model.
+    /// </summary>
+    [DataContract(Name = "UpdateMediaResource", Namespace = "http://user.windows.net")]
+    public sealed class UpdateMediaResourceStatement : WebOperationStatement
+    {
+        #region Fields
+
+        /// <summary>
+        /// Location of the new media content, handed to the WebOperation as its request object.
+        /// </summary>
+        [DataMember(Name = "ExternalMediaUrl", EmitDefaultValue = false)]
+        internal Uri externalMediaUrl;
+
+        /// <summary>
+        /// Slug for the media; when null or empty, the last path segment of the external URL.
+        /// </summary>
+        [DataMember(Name = "MediaResourceName", EmitDefaultValue = false)]
+        internal string mediaResourceName;
+
+        #endregion Fields
+
+        #region Constructors
+
+        internal UpdateMediaResourceStatement()
+        {
+        }
+
+        internal UpdateMediaResourceStatement(string name, Uri mediaResourceUrl, Uri externalMediaUrl, string mediaResourceName, IDictionary<string, string> requestHeaders, bool throwOnError, params StatementBinding[] bindings)
+            : base(name, mediaResourceUrl, null, requestHeaders, throwOnError, bindings)
+        {
+            this.externalMediaUrl = externalMediaUrl;
+            this.mediaResourceName = mediaResourceName;
+        }
+
+        #endregion Constructors
+
+        #region Public properties
+
+        /// <summary>
+        /// Gets the Url of the media resource to update.
+        /// </summary>
+        [DataMember(Name = "MediaResourceUrl", EmitDefaultValue = false)]
+        public Uri MediaResourceUrl
+        {
+            get { return this.TargetUrl; }
+            internal set { this.TargetUrl = value; }
+        }
+
+        /// <summary>
+        /// Gets the external Url pointing to the new media content.
+        /// </summary>
+        public Uri ExternalMediaUrl
+        {
+            get { return this.externalMediaUrl; }
+            internal set { this.externalMediaUrl = value; }
+        }
+
+        /// <summary>
+        /// Gets the media resource name (Slug) to update the media resource with.
+        /// </summary>
+        public string MediaResourceName
+        {
+            get { return this.mediaResourceName; }
+            internal set { this.mediaResourceName = value; }
+        }
+
+        #endregion Public Properties
+
+        #region Properties
+
+        internal override WebOperationType WebOperationType
+        {
+            get { return WebOperationType.UpdateMediaEntry; }
+        }
+
+        internal override Type ResponseResourceType
+        {
+            // The media upload answers without a body.
+            get { return null; }
+        }
+
+        #endregion Properties
+
+        #region Methods
+
+        internal override ReadOnlyCollection<ValidationError> Validate(ValidationContext context)
+        {
+            List<ValidationError> errors = new List<ValidationError>(base.Validate(context));
+
+            if (this.MediaResourceUrl == null && FindPropertyBinding("MediaResourceUrl") == null)
+            {
+                errors.Add(new ValidationError(this, string.Format("'{0}' property cannot be empty and needs a valid value specified.", "MediaResourceUrl")));
+            }
+
+            if (this.ExternalMediaUrl == null && FindPropertyBinding("ExternalMediaUrl") == null)
+            {
+                errors.Add(new ValidationError(this, string.Format("'{0}' property cannot be empty and needs a valid value specified.", "ExternalMediaUrl")));
+            }
+
+            return errors.AsReadOnly();
+        }
+
+        internal override WebOperation CreateWebOperation()
+        {
+            return CreateMediaResourceStatement.CreateMediaResourceWebOperation(this, this.targetUrl, this.externalMediaUrl, this.mediaResourceName, WebOperationType.UpdateMediaEntry);
         }
 
         #endregion Methods

@@ -7,7 +7,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime {
 
     // A simple container class for (string,Type) tuples used in the
     // function type system.
-    internal sealed class NameTypePair {
+    public sealed class NameTypePair {
         public string Name { get; set; }
         public Type Type { get; set; }
 

@@ -78,10 +78,10 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime {
             ResourceScriptAuthProvider provider = executor.GetService(typeof(ResourceScriptAuthProvider)) as ResourceScriptAuthProvider;
             if (provider != null) {
                 // A non-empty token takes precedence, and cookies are copied only when the token
-                // is null or empty. An MSA token goes into the Authorization value; any other
+                // is null or empty. A UserToken goes into the Authorization value; any other
                 // token type goes into the AppDelegationToken request header.
                 if (!string.IsNullOrEmpty(provider.AuthToken)) {
-                    if (provider.TokenType == TokenType.MSA) {
+                    if (provider.TokenType == AuthenticationTokenType.UserToken) {
                         webOperation.OperationContext.Authorization = provider.AuthToken;
                     } else {
                         webOperation.OperationContext.RequestHeaders["AppDelegationToken"] = provider.AuthToken;
