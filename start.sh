@@ -7,7 +7,7 @@ cd "$(dirname "$0")"
 HERE=$PWD
 PORT=${PORT:-8787}
 BASE=http://127.0.0.1:$PORT
-dotnet build BackEnd.slnx -nologo -v q >/dev/null
+for p in 002_MicrosoftLiveFX/BelvaTo.csproj stubs/ServiceStandIn/ServiceStandIn.csproj; do dotnet build $p -nologo -v q | grep -E " error" && exit 1; done
 RUN=$(mktemp -d)
 cp -r 002_MicrosoftLiveFX/bin/Debug/net48/. "$RUN"
 sed -i -e "s#https://user-ctp.windows.net/#$BASE/livefx/#" -e "s#http://www.vendor.example/#$BASE/#" \

@@ -1,6 +1,6 @@
 /*
- * Serializes objects to the XML form of JSON and back, and turns JSON text into that XML form. The
- * methods share no state.
+ * Serializes objects to the XML form of JSON, reads objects back from JSON text, and turns JSON
+ * text into that XML form. The methods share no state.
  */
 using System;
 using System.Diagnostics.CodeAnalysis;
@@ -43,8 +43,7 @@ namespace Microsoft.LiveFX.ResourceModel
             }
 
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(T));
-            using (StringReader stringReader = new StringReader(json))
-            using (XmlReader xmlReader = XmlReader.Create(stringReader))
+            using (XmlReader xmlReader = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(json), XmlDictionaryReaderQuotas.Max))
             {
                 return (T)serializer.ReadObject(xmlReader);
             }

@@ -1005,7 +1005,8 @@ namespace Microsoft.LiveFX.ResourceModel
                 }
                 else
                 {
-                    return this.content.UserDataInfoset;
+                    // JSON output carries the user data as JSON text in UserData, so it reports Json.
+                    return this.EmitJson && !string.IsNullOrEmpty(this.content.UserDataBuffer) ? Infoset.Json : this.content.UserDataInfoset;
                 }
             }
 
@@ -1454,7 +1455,9 @@ namespace Microsoft.LiveFX.ResourceModel
             }
             else
             {
-                this.Summary = null;
+                // An RSS description with no other content may be read as text content instead.
+                TextSyndicationContent text = item.Content as TextSyndicationContent;
+                this.Summary = text == null ? null : text.Text;
             }
 
             // Must be set before the links are read, because SelfLink, AuthorProfileLink and the

@@ -135,6 +135,8 @@ namespace Microsoft.LiveFX.ResourceModel.Query {
             if (lambda == null && mce.Arguments[1] is ConstantExpression) {
                 lambda = ((ConstantExpression)mce.Arguments[1]).Value as LambdaExpression;
             }
+            // The indexed Where overload has no form in the address and is left unchanged.
+            if (lambda != null && lambda.Parameters.Count != 1) return mce;
             if (lambda != null && Rules[Rule.MatchBinaryExpression](lambda.Body)) {
                 BinaryExpression be = (BinaryExpression)lambda.Body;
                 // The member must hang directly off the lambda parameter, so o => o.Owner.ID == 5
