@@ -8,5 +8,6 @@ if ! dpkg -s $PACKAGES >/dev/null 2>&1; then
 fi
 dotnet build BackEnd.slnx -nologo -v q
 RUNNER=$(find ~/.nuget/packages/xunit.runner.console -name xunit.console.exe -path '*net48*' | head -1)
-export MONO_IOMAP=all
+gcc -shared -fPIC -o stubs/urlopen/liburlopen.so stubs/urlopen/urlopen.c -ldl
+export MONO_IOMAP=all LD_PRELOAD=$PWD/stubs/urlopen/liburlopen.so PATH=$PWD/stubs/bin:$PATH
 xvfb-run -a mono "$RUNNER" tests/bin/Debug/net48/Tests.dll -xml tests/bin/TestResults.xml -noshadow "$@"
