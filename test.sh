@@ -2,7 +2,7 @@
 # Installs what is missing (Debian's Mono and xvfb), builds every project and runs all tests under Mono.
 set -e
 cd "$(dirname "$0")"
-PACKAGES="mono-devel libmono-system-windows-forms4.0-cil libmono-system-servicemodel4.0a-cil libmono-system-runtime-serialization4.0-cil xvfb xauth xdg-utils"
+PACKAGES="mono-devel libmono-system-windows-forms4.0-cil libmono-system-servicemodel4.0a-cil libmono-system-runtime-serialization4.0-cil xvfb xauth xdg-utils curl gcc"
 if ! dpkg -s $PACKAGES >/dev/null 2>&1; then
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $PACKAGES >/dev/null
 fi
