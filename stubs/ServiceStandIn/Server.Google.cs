@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Web;
 using System.Xml.Linq;
 
 namespace ServiceStandIn
@@ -29,7 +28,7 @@ namespace ServiceStandIn
 
         void GoogleLogin(HttpListenerContext context)
         {
-            var form = HttpUtility.ParseQueryString(ReadBody(context));
+            var form = ParseForm(ReadBody(context));
             XElement account = GoogleAccount(form["Email"]);
             if (account == null || (string)account.Attribute("password") != form["Passwd"])
             {

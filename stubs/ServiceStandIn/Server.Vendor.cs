@@ -7,7 +7,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
-using System.Web;
 using System.Xml.Linq;
 
 namespace ServiceStandIn
@@ -43,8 +42,8 @@ namespace ServiceStandIn
             string aid = context.Request.QueryString["AID"] ?? "";
             string[] emails = (context.Request.QueryString["emails"] ?? "").Split(new[] { "\\n", "\n", ",", ";" }, StringSplitOptions.RemoveEmptyEntries);
             var html = new StringBuilder("<html><head><title>Tell a Friend</title></head><body><h1>Tell a Friend</h1><p>Affiliate ID: " +
-                HttpUtility.HtmlEncode(aid) + "</p><p>Invitations sent to " + emails.Length + " addresses:</p><ul>");
-            foreach (string email in emails) html.Append("<li>" + HttpUtility.HtmlEncode(email.Trim()) + "</li>");
+                WebUtility.HtmlEncode(aid) + "</p><p>Invitations sent to " + emails.Length + " addresses:</p><ul>");
+            foreach (string email in emails) html.Append("<li>" + WebUtility.HtmlEncode(email.Trim()) + "</li>");
             Reply(context, 200, "text/html", html.Append("</ul></body></html>").ToString());
         }
     }

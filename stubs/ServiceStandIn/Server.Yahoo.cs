@@ -5,10 +5,10 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Web;
 using System.Xml.Linq;
 
 namespace ServiceStandIn
@@ -24,6 +24,16 @@ namespace ServiceStandIn
             Route("/yahoo/addressbook/export", YahooExport);
         }
 
+        /// <summary>A form body's fields. Not System.Web's HttpUtility: under Mono it swaps the process's
+        /// configuration for the web one, which empties the settings of a program running the stand-in in process.</summary>
+        static NameValueCollection ParseForm(string body)
+        {
+            var form = new NameValueCollection();
+            foreach (string[] pair in body.Split('&').Select(p => p.Split('=')))
+                form[WebUtility.UrlDecode(pair[0])] = WebUtility.UrlDecode(pair.Length > 1 ? pair[1] : "");
+            return form;
+        }
+
         XElement YahooAccount(string login)
         {
             return XDocument.Load(DataFile("yahoo.xml")).Root.Elements("account").FirstOrDefault(a => (string)a.Attribute("login") == login);
@@ -31,7 +41,7 @@ namespace ServiceStandIn
 
         void YahooLogin(HttpListenerContext context)
         {
-            var form = HttpUtility.ParseQueryString(ReadBody(context));
+            var form = ParseForm(ReadBody(context));
             XElement account = YahooAccount(form["login"]);
             if (account == null || (string)account.Attribute("password") != form["passwd"])
             {

@@ -118,7 +118,7 @@ namespace Outlook
        {
         // Drops the runtime wrapper's reference to the connection point; nulling both fields
         // afterwards makes the next add_ call re-run Init.
-        Marshal.ReleaseComObject(m_ConnectionPoint);
+        if (Marshal.IsComObject(m_ConnectionPoint)) Marshal.ReleaseComObject(m_ConnectionPoint);
         m_ConnectionPoint = null;
         m_aEventSinkHelpers = null;
        }
@@ -180,7 +180,7 @@ namespace Outlook
        // happens only when this removal emptied the list.
        if (count == 1)
        {
-        Marshal.ReleaseComObject(m_ConnectionPoint);
+        if (Marshal.IsComObject(m_ConnectionPoint)) Marshal.ReleaseComObject(m_ConnectionPoint);
         m_ConnectionPoint = null;
         m_aEventSinkHelpers = null;
        }
@@ -238,7 +238,7 @@ namespace Outlook
        m_ConnectionPoint.Unadvise(oApplicationEvents_10_SinkHelper.m_dwCookie);
        if (count == 1)
        {
-        Marshal.ReleaseComObject(m_ConnectionPoint);
+        if (Marshal.IsComObject(m_ConnectionPoint)) Marshal.ReleaseComObject(m_ConnectionPoint);
         m_ConnectionPoint = null;
         m_aEventSinkHelpers = null;
        }
@@ -296,7 +296,7 @@ namespace Outlook
        // Init.
        if (count == 1)
        {
-        Marshal.ReleaseComObject(m_ConnectionPoint);
+        if (Marshal.IsComObject(m_ConnectionPoint)) Marshal.ReleaseComObject(m_ConnectionPoint);
         m_ConnectionPoint = null;
         m_aEventSinkHelpers = null;
        }
@@ -353,7 +353,7 @@ namespace Outlook
        m_ConnectionPoint.Unadvise(oApplicationEvents_10_SinkHelper.m_dwCookie);
        if (count == 1)
        {
-        Marshal.ReleaseComObject(m_ConnectionPoint);
+        if (Marshal.IsComObject(m_ConnectionPoint)) Marshal.ReleaseComObject(m_ConnectionPoint);
         m_ConnectionPoint = null;
         m_aEventSinkHelpers = null;
        }
@@ -410,7 +410,7 @@ namespace Outlook
        m_ConnectionPoint.Unadvise(oApplicationEvents_10_SinkHelper.m_dwCookie);
        if (count == 1)
        {
-        Marshal.ReleaseComObject(m_ConnectionPoint);
+        if (Marshal.IsComObject(m_ConnectionPoint)) Marshal.ReleaseComObject(m_ConnectionPoint);
         m_ConnectionPoint = null;
         m_aEventSinkHelpers = null;
        }
@@ -468,7 +468,7 @@ namespace Outlook
        m_ConnectionPoint.Unadvise(oApplicationEvents_10_SinkHelper.m_dwCookie);
        if (count == 1)
        {
-        Marshal.ReleaseComObject(m_ConnectionPoint);
+        if (Marshal.IsComObject(m_ConnectionPoint)) Marshal.ReleaseComObject(m_ConnectionPoint);
         m_ConnectionPoint = null;
         m_aEventSinkHelpers = null;
        }
@@ -524,7 +524,7 @@ namespace Outlook
        m_ConnectionPoint.Unadvise(oApplicationEvents_10_SinkHelper.m_dwCookie);
        if (count == 1)
        {
-        Marshal.ReleaseComObject(m_ConnectionPoint);
+        if (Marshal.IsComObject(m_ConnectionPoint)) Marshal.ReleaseComObject(m_ConnectionPoint);
         m_ConnectionPoint = null;
         m_aEventSinkHelpers = null;
        }
@@ -580,7 +580,7 @@ namespace Outlook
        m_ConnectionPoint.Unadvise(oApplicationEvents_10_SinkHelper.m_dwCookie);
        if (count == 1)
        {
-        Marshal.ReleaseComObject(m_ConnectionPoint);
+        if (Marshal.IsComObject(m_ConnectionPoint)) Marshal.ReleaseComObject(m_ConnectionPoint);
         m_ConnectionPoint = null;
         m_aEventSinkHelpers = null;
        }

@@ -9,6 +9,7 @@
  * point is released, so the next attach starts over with a fresh lookup.
  */
 namespace Outlook {
+    using global::System.Runtime.InteropServices;
     
     
     /// <summary>
@@ -205,7 +206,7 @@ namespace Outlook {
                                 // released and both fields are reset, and the next add of any
                                 // event calls Init again. Example: with a single Open handler, cnt
                                 // is 1, so removing it reaches this line.
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -264,7 +265,7 @@ namespace Outlook {
                                 if ((cnt > 1)) {
                                     break;
                                 }
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -322,7 +323,7 @@ namespace Outlook {
                                 // The release happens inside the lock, so an add on another thread
                                 // waits and then finds a null connection point, which makes it
                                 // reconnect through Init.
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -379,7 +380,7 @@ namespace Outlook {
                                 if ((cnt > 1)) {
                                     break;
                                 }
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -434,7 +435,7 @@ namespace Outlook {
                                 if ((cnt > 1)) {
                                     break;
                                 }
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -489,7 +490,7 @@ namespace Outlook {
                                 if ((cnt > 1)) {
                                     break;
                                 }
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -545,7 +546,7 @@ namespace Outlook {
                                 if ((cnt > 1)) {
                                     break;
                                 }
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -600,7 +601,7 @@ namespace Outlook {
                                 if ((cnt > 1)) {
                                     break;
                                 }
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -656,7 +657,7 @@ namespace Outlook {
                                 // ReleaseComObject drops the runtime wrapper's reference count on
                                 // the connection point. The field is cleared immediately after, so
                                 // no later call can reach the released wrapper.
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -711,7 +712,7 @@ namespace Outlook {
                                 }
                                 // Reached only when the Send sink being removed was the single
                                 // sink in the list, with cnt equal to 1.
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -767,7 +768,7 @@ namespace Outlook {
                                 if ((cnt > 1)) {
                                     break;
                                 }
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -823,7 +824,7 @@ namespace Outlook {
                                 // After this reset the provider is back to its just-constructed
                                 // state, except that it still holds the container for the next
                                 // Init.
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -878,7 +879,7 @@ namespace Outlook {
                                 if ((cnt > 1)) {
                                     break;
                                 }
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -934,7 +935,7 @@ namespace Outlook {
                                     // keeps the connection for AttachmentAdd.
                                     break;
                                 }
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -991,7 +992,7 @@ namespace Outlook {
                                 // Example: if this is the only sink left, cnt is 1, so the shared
                                 // connection point is released and every event must reconnect on
                                 // its next attach.
-                                global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                if (Marshal.IsComObject(m_ConnectionPoint)) global::System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;

@@ -8,6 +8,7 @@
  * All add_ and remove_ calls take the same lock on this object.
  */
 using System;
+using System.Runtime.InteropServices;
 
 namespace Outlook
 {
@@ -119,7 +120,7 @@ namespace Outlook
 					{
 						// Releasing the connection point and nulling both fields puts the object
 						// back in its unused state, so the next add_ of any event runs Init again.
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -176,7 +177,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -231,7 +232,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -286,7 +287,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -341,7 +342,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -396,7 +397,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -450,7 +451,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -503,7 +504,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -557,7 +558,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -611,7 +612,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -665,7 +666,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -719,7 +720,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -772,7 +773,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -825,7 +826,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -879,7 +880,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
@@ -933,7 +934,7 @@ namespace Outlook
 					m_ConnectionPoint.Unadvise(eventSinkHelper.m_dwCookie);
 					if (count == 1)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+						if (Marshal.IsComObject(m_ConnectionPoint)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
 						m_ConnectionPoint = null;
 						m_aEventSinkHelpers = null;
 					}
