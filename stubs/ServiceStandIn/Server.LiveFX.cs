@@ -8,7 +8,9 @@
  * posted Atom feed is merged by FeedSync id. A change to a collection or entry with subscriptions
  * adds a notification to each subscriber's queue; putting the queue back with a watermark removes
  * the notifications up to it. Every request but the sign-in carries a ticket (Authorization,
- * AppDelegationToken header or cookie); a media address with ?preauth=key needs none.
+ * AppDelegationToken header or cookie); a media address with ?preauth=key needs none. A resource
+ * script posted to the script path is loaded and run here with the caller's ticket, and answered
+ * with the script holding its result.
  */
 using System;
 using System.Collections.Generic;
@@ -18,9 +20,10 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
 using System.Xml;
 using System.Xml.Linq;
+using Microsoft.LiveFX.ResourceModel;
+using Microsoft.LiveFX.ResourceModel.Scripting;
 
 namespace ServiceStandIn
 {
@@ -63,7 +66,7 @@ namespace ServiceStandIn
             string path = Uri.UnescapeDataString(req.Url.AbsolutePath.Substring(8)).Trim('/');
             if (path == "auth/ticket" && req.HttpMethod == "POST")
             {
-                var form = HttpUtility.ParseQueryString(ReadBody(ctx));
+                var form = ParseForm(ReadBody(ctx));
                 var known = liveAccounts.FirstOrDefault(a => string.Equals(a.User, form["user"], StringComparison.OrdinalIgnoreCase) && a.Password == form["password"]);
                 if (known == null) { Reply(ctx, 401, "text/plain", "The user name or password is incorrect."); return; }
                 string ticket = "LFX" + NewId();
@@ -71,11 +74,42 @@ namespace ServiceStandIn
                 Reply(ctx, 200, "text/plain", ticket);
                 return;
             }
-            var query = HttpUtility.ParseQueryString(req.Url.Query);
+            var query = ParseForm(req.Url.Query.TrimStart('?'));
             string preauth = query["preauth"];
             LiveAccount account = preauth != null ? liveAccounts.FirstOrDefault(a => a.Nodes.Any(n => n.Key == preauth && n.Path == path)) : Caller(req);
             if (account == null) { LiveError(ctx, 401, "The authentication token is missing or not valid."); return; }
-            lock (account) LiveRequest(ctx, account, path, query);
+            if (path == (string)liveData.Attribute("script") && req.HttpMethod == "POST") RunScript(ctx, account);
+            else lock (account) LiveRequest(ctx, account, path, query);
+        }
+
+        /// <summary>Runs a posted resource script with the caller's ticket (its requests come back here) and answers with the script holding its result.</summary>
+        void RunScript(HttpListenerContext ctx, LiveAccount account)
+        {
+            string ticket;
+            lock (tickets) ticket = tickets.First(t => t.Value == account).Key;
+            var body = new MemoryStream();
+            ctx.Request.InputStream.CopyTo(body);
+            body.Position = 0;
+            string root = (string)XElement.Load(body).Attribute(XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance")) ?? "";
+            root = root.Substring(root.IndexOf(':') + 1);
+            body.Position = 0;
+            if (root == "ResourceScriptOfSequence") RunScript<SequenceStatement>(ctx, body, ticket);
+            else if (root == "ResourceScriptOfLoop") RunScript<LoopStatement>(ctx, body, ticket);
+            else if (root == "ResourceScriptOfConditional") RunScript<ConditionalStatement>(ctx, body, ticket);
+            else if (root == "ResourceScriptOfInterleave") RunScript<InterleaveStatement>(ctx, body, ticket);
+            else LiveError(ctx, 400, "The body is not a resource script.");
+        }
+
+        void RunScript<T>(HttpListenerContext ctx, Stream body, string ticket) where T : Statement
+        {
+            ResourceScript<T> script;
+            try { script = ResourceScript<T>.LoadFromPlainOldXml(body); }
+            catch (InvalidOperationException e) { LiveError(ctx, 400, (e.InnerException ?? e).Message); return; }
+            script.Run(ticket, AuthenticationTokenType.UserToken);
+            if (script.Error != null) { LiveError(ctx, 500, script.Error.Message); return; }
+            var output = new MemoryStream();
+            script.SaveAsPlainOldXml(output);
+            Reply(ctx, 200, "application/resourceScript+xml", output.ToArray());
         }
 
         LiveAccount Caller(HttpListenerRequest req)
@@ -99,12 +133,6 @@ namespace ServiceStandIn
                 Reply(ctx, 200, "application/atomsvc+xml", new XElement(App + "service", new XAttribute(XNamespace.Xmlns + "atom", Atom), new XAttribute(XNamespace.Xml + "base", Url("")),
                     new XElement(App + "workspace", new XElement(Atom + "title", "LiveFX"), service.Elements("collection").Select(c =>
                         new XElement(App + "collection", new XAttribute("href", Url((string)c.Attribute("href"))), new XElement(Atom + "title", (string)c.Attribute("title")))))).ToString());
-                return;
-            }
-            if (path == (string)liveData.Attribute("script") && method == "POST")
-            {
-                XElement.Load(req.InputStream);
-                LiveError(ctx, 501, "Running a resource script at the server is not available in this stand-in.");
                 return;
             }
             LiveNode node = account.Nodes.FirstOrDefault(n => n.Path == path);
@@ -136,6 +164,8 @@ namespace ServiceStandIn
             if (method == "DELETE")
             {
                 if (node == null) { LiveError(ctx, 404, "There is no resource at " + path + "."); return; }
+                // Deleting a media resource deletes its media link entry with it.
+                if (owner != node) { node = owner; path = node.Path; }
                 account.Nodes.RemoveAll(n => n.Path == path || n.Path.StartsWith(path + "/"));
                 account.Tags[node.Parent] = ++account.Seq;
                 Changed(account, node.Parent, null);

@@ -246,15 +246,13 @@ namespace Tests.Client
             // The notification manager keeps an async operation open for its life; xunit's context would wait for it.
             SynchronizationContext.SetSynchronizationContext(null);
             var watched = Connect("erin").Contacts;
-            using (var notified = new ManualResetEvent(false))
-            {
-                watched.ChangeNotificationReceived += (s, e) => notified.Set();
-                var contact = new Contact(new ContactResource { GivenName = "Wes" + Guid.NewGuid() });
-                var other = Connect("erin").Contacts;
-                other.Add(ref contact);
-                Assert.True(notified.WaitOne(20000));
-                other.Remove(contact);
-            }
+            var notified = new ManualResetEvent(false);
+            watched.ChangeNotificationReceived += (s, e) => notified.Set();
+            var contact = new Contact(new ContactResource { GivenName = "Wes" + Guid.NewGuid() });
+            var other = Connect("erin").Contacts;
+            other.Add(ref contact);
+            Assert.True(notified.WaitOne(20000));
+            other.Remove(contact);
         }
 
         [Fact]

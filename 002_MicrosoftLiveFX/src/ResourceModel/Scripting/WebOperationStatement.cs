@@ -73,8 +73,18 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
         [DataMember(Name = "ResponseCookies", EmitDefaultValue = false)]
         private CookieCollection responseCookies;
 
-        [DataMember(Name = "StatusCode", EmitDefaultValue = false)]
         internal HttpStatusCode statusCode;
+
+        /// <summary>
+        /// Serialized form of statusCode: null (left out) before any response, because some
+        /// serializers write the enum's zero default and then fail on it, as it names no status.
+        /// </summary>
+        [DataMember(Name = "StatusCode", EmitDefaultValue = false)]
+        private HttpStatusCode? DataContractStatusCode
+        {
+            get { return this.statusCode == 0 ? (HttpStatusCode?)null : this.statusCode; }
+            set { this.statusCode = value ?? 0; }
+        }
 
         [DataMember(Name = "StatusDescription", EmitDefaultValue = false)]
         internal string statusDescription;

@@ -61,14 +61,12 @@ namespace Microsoft.Web.Clients
         }
 
         /// <summary>
-        /// Creates a media entry for media kept elsewhere: posts an entry whose content is the
-        /// media's address (an atom:content src).
+        /// Creates a media entry for media kept elsewhere: fetches the media from its address and
+        /// posts its bytes to the media collection.
         /// </summary>
         public static void CreateEntryResourceAsync(Uri url, Uri externalMediaUrl, SyndicationOperationContext context, SyndicationResourceCallback<SyndicationItem> callback)
         {
-            SyndicationItem entry = new SyndicationItem();
-            entry.Content = new UrlSyndicationContent(externalMediaUrl, null);
-            CreateEntryResourceAsync(url, entry, context, callback);
+            HttpClient.Async(() => CreateEntryResource(url, HttpClient.Send(externalMediaUrl, "GET", null, new SyndicationOperationContext()), context), context, callback);
         }
 
         public static SyndicationItem UpdateEntryResource(SyndicationItem entry, SyndicationOperationContext context)

@@ -214,12 +214,13 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime
                     {
                         // The error body is read as an XML fragment and the text right after the
                         // first start element becomes the message, so <message>Not found</message>
-                        // yields "Not found". Any parse failure is swallowed so the fallbacks
-                        // below still apply.
+                        // yields "Not found"; indentation is not text. Any parse failure is
+                        // swallowed so the fallbacks below still apply.
                         try
                         {
                             XmlReaderSettings readerSettings = new XmlReaderSettings();
                             readerSettings.ConformanceLevel = ConformanceLevel.Fragment;
+                            readerSettings.IgnoreWhitespace = true;
                             using (XmlReader errorDataReader = XmlReader.Create(this.OperationContext.ErrorResponseStream, readerSettings))
                             {
                                 errorDataReader.ReadStartElement();

@@ -170,13 +170,13 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime {
                     );
 
             } else if (webOperation.Type == WebOperationType.ReadMediaEntry) {
-                // Media is read fully into memory. The stream is copied into a MemoryStream, its
-                // buffer becomes the response body as a byte array, and then the response stream
-                // is disposed.
+                // Media is read fully into memory. The stream is copied into a MemoryStream, the
+                // bytes written become the response body as a byte array, and then the response
+                // stream is disposed. A failed read has no stream and leaves the body empty.
                 AtomPubClient.ReadMediaResourceAsync(webOperation.Url, webOperation.OperationContext, delegate(Stream responseStm, SyndicationOperationContext responseContext) {
-                    using (MemoryStream ms = new MemoryStream()) {
+                    if (responseStm != null) using (MemoryStream ms = new MemoryStream()) {
                         WebOperationStatement.CopyStream(responseStm, ms);
-                        webOperation.ResponseBody = ms.GetBuffer();
+                        webOperation.ResponseBody = ms.ToArray();
                         responseStm.Dispose();
 
                     }
