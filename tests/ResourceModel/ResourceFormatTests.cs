@@ -80,6 +80,24 @@ namespace Tests.ResourceModel
                 Assert.Equal(format.Key + expected, format.Key + Pox(format.Value));
         }
 
+        static void UserDataBack<T>(T value)
+        {
+            var r = Fill<DataEntryResource>();
+            r.SetUserData(value);
+            Assert.Equal(value, r.GetUserData<T>());
+            foreach (var back in new[] { Resource.LoadFromAtom10<DataEntryResource>(Saved(r.SaveAsAtom10)),
+                Resource.LoadFromPlainOldXml<DataEntryResource>(Saved(r.SaveAsPlainOldXml)), Resource.LoadFromJson<DataEntryResource>(Saved(r.SaveAsJson)) })
+                Assert.Equal(value, back.GetUserData<T>());
+        }
+
+        /// <summary>Arrays of numbers set as user data come back straight away and from Atom, plain XML and JSON.</summary>
+        [Fact]
+        public void UserDataArraysComeBackFromEveryFormat()
+        {
+            UserDataBack(new[] { 12, 7, 1999 });
+            UserDataBack(new[] { 12.5, 0.1, -1999 });
+        }
+
         [Theory]
         [MemberData(nameof(Types))]
         public void EachResourceTypeComesBackFromEveryFormat(Type type)

@@ -88,6 +88,28 @@ namespace Tests.Scripting
             Check(script, "Vic Vance");
         }
 
+        /// <summary>A filter keeps the contacts starting with "R" and a condition on the first one's Title picks the if branch, in process and at the server.</summary>
+        [Fact]
+        public void FilterAndConditionReadResourceProperties()
+        {
+            Service.Start();
+            var profiles = new Uri(Service.Base, "livefx/Profiles");
+            foreach (bool atServer in new[] { false, true })
+            {
+                var script = Statement.Sequence(
+                    Statement.ReadResourceCollection<ContactResource>("r", Contacts, q => q.Where(c => c.DisplayName.StartsWith("R")), false),
+                    Statement.Conditional(s => ((ReadResourceCollectionStatement<ContactResource>)s.FindStatement("r")).Response.Items[0].Title == "Rosa Reyes",
+                        Statement.ReadResourceCollection<ProfileResource>("yes", profiles, null, false),
+                        Statement.ReadResourceCollection<ProfileResource>("no", profiles, null, false))).Compile();
+                if (atServer) script.RunAtServer(Dave); else script.Run(Dave);
+                Assert.Null(script.Error);
+                Assert.Equal(new[] { "Rosa Reyes" }, Child<ReadResourceCollectionStatement<ContactResource>>(script.Result, 0).Response.Items.Select(c => c.DisplayName));
+                var check = Child<ConditionalStatement>(script.Result, 1);
+                Assert.NotNull(((ReadResourceCollectionStatement<ProfileResource>)check.IfBranch).Response);
+                Assert.Null(((ReadResourceCollectionStatement<ProfileResource>)check.ElseBranch).Response);
+            }
+        }
+
         /// <summary>Media link entry made from an outside page, its media read, replaced by another page, read again and deleted.</summary>
         [Fact]
         public void MediaScriptCreatesReadsUpdatesAndDeletes()

@@ -75,11 +75,10 @@ namespace Microsoft.LiveFX.ResourceModel
             }
 
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(T));
-            using (StringReader stringReader = new StringReader(jXml))
-            using (XmlReader xmlReader = XmlReader.Create(stringReader))
+            using (XmlReader xmlReader = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(ToJson(jXml)), XmlDictionaryReaderQuotas.Max))
             {
-                // The input is parsed as XML, so it must be the XML form that FromObject writes,
-                // not JSON text.
+                // The input must be the XML form that FromObject writes; it is read back as JSON
+                // text, since Mono refuses arrays of numbers from a plain XmlReader.
                 return (T)serializer.ReadObject(xmlReader);
             }
         }

@@ -56,6 +56,8 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime
             SafeTypes.Add(typeof(Guid));
             SafeTypes.Add(typeof(TimeSpan));
             SafeTypes.Add(typeof(Uri));
+            SafeTypes.Add(typeof(System.Linq.Enumerable));
+            SafeTypes.Add(typeof(Resource));
 
             // Every type in these four collection namespaces passes, whatever its element types.
             SafeNamespaces = new List<string>(new string[] 
