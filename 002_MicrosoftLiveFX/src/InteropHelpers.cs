@@ -14,7 +14,7 @@ namespace Microsoft.LiveFX
 
         [DllImport("shell32", EntryPoint = "SHGetSpecialFolderPath", SetLastError = true)]
         private static extern bool SHGetSpecialFolderPath(
-            System.IntPtr hwndOwner,    // hwndOwner is no longer supported and must be set to zero;
+            nint hwndOwner,    // hwndOwner is no longer supported and must be set to zero;
             [Out] StringBuilder lpszPath,
             int nFolder,
             bool fCreate);

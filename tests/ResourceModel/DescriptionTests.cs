@@ -5,12 +5,26 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using Microsoft.LiveFX.ResourceModel;
 using Microsoft.LiveFX.ResourceModel.Description;
+using Microsoft.LiveFX.ResourceModel.Services;
+using ResourceDescription = Microsoft.LiveFX.ResourceModel.Description.ResourceDescription;
 using Xunit;
 
 namespace Tests.ResourceModel
 {
     public class DescriptionTests
     {
+        [Fact]
+        public void ResourceTypesRegisterTheirLinkRelations()
+        {
+            foreach (Type type in new[] { typeof(ServiceDocumentResource), typeof(NotificationQueueResource), typeof(NotificationResource), typeof(SubscriptionResource), typeof(MappingResource), typeof(ContactResource) })
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            var subscription = EntityDescriptions.GetDescription(typeof(SubscriptionResource));
+            Assert.Equal("Resource", subscription.Name);
+            Assert.Equal(new[] { "NotificationQueueLink LiveFX/Notifications" }, subscription.Properties.Select(p => p.PropertyName + " " + p.Relation));
+            Assert.Equal(new[] { "mesh", "script", "profiles", "contacts" }, EntityDescriptions.GetDescription(typeof(ServiceDocumentResource)).Properties.Select(p => p.Relation));
+            Assert.Equal("ContactResource", EntityDescriptions.GetDescription(typeof(ContactResource)).Name);
+        }
+
         [Fact]
         public void DescriptionsAreSavedAsXmlAndJson()
         {

@@ -69,7 +69,7 @@ namespace Tests.ResourceModel
             var workspace = new Workspace("Live", null);
             foreach (string name in new[] { "Mesh", "Profiles", "Contacts", "Script", "Other" })
                 workspace.Collections.Add(new ResourceCollectionInfo(name, new Uri(Base, name)));
-            var doc = new ServiceDocumentResource(new ServiceDocument(new[] { workspace }) { BaseUri = Base });
+            var doc = ServiceDocumentResource.LoadFromAtom10(Written(new ServiceDocument(new[] { workspace }) { BaseUri = Base }.Save));
 
             var loaded = new[]
             {

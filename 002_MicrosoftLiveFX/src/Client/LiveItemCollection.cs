@@ -16,6 +16,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.ServiceModel.Syndication;
+using System.ServiceModel.Web;
 using Microsoft.LiveFX.ResourceModel;
 using Microsoft.Web.Clients;
 

@@ -13,6 +13,7 @@ using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
 using System.ServiceModel.Syndication;
 using Microsoft.LiveFX.ResourceModel.Description;
+using Microsoft.LiveFX.ResourceModel.Services;
 
 namespace Microsoft.LiveFX.ResourceModel
 {
@@ -23,7 +24,7 @@ namespace Microsoft.LiveFX.ResourceModel
     public sealed class ContactResource : Resource
     {
         /// <summary>
-        /// Description of this resource type; nothing here fills it.
+        /// Filled once, by the static constructor, with the EntityDescriptions entry for this type.
         /// </summary>
         private static ResourceDescription Description;
 
@@ -40,6 +41,11 @@ namespace Microsoft.LiveFX.ResourceModel
         /// categories and start null until Tags or LoadSyndicationCategory creates the list.
         /// </summary>
         private List<ContactTag> tags;
+
+        static ContactResource()
+        {
+            Description = EntityDescriptions.GetDescription(typeof(ContactResource));
+        }
 
         /// <summary>
         /// Initializes a new instance of the ContactResource class.

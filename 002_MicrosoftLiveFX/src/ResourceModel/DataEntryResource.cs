@@ -16,6 +16,7 @@ using System.Runtime.Serialization;
 using System.ServiceModel.Syndication;
 using System.Text;
 using System.Xml;
+using Microsoft.Internal.Web.Utils;
 using Microsoft.LiveFX.Client;
 using Microsoft.LiveFX.ResourceModel.Description;
 using Microsoft.Web.FeedSync;

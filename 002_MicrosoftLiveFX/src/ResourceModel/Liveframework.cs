@@ -325,7 +325,7 @@ namespace Microsoft.LiveFX.ResourceModel
         /// DataContract serializers do not run constructors, so an instance read back from XML or
         /// JSON is never given a value here.
         /// </summary>
-        private readonly System.ServiceModel.Syndication.ServiceDocument underlyingDocument;
+        private readonly Microsoft.Web.AtomPub.ServiceDocument underlyingDocument;
 
         [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Name="ProvisionedUser")]
         internal Microsoft.LiveFX.ResourceModel.ProvisionedUser provisionedUser;
@@ -371,7 +371,7 @@ namespace Microsoft.LiveFX.ResourceModel
         /// workspace with at least one collection, otherwise ArgumentException is thrown. Only
         /// Workspaces[0] is read; any further workspaces are ignored.
         /// </summary>
-        public MeshResource(System.ServiceModel.Syndication.ServiceDocument document)
+        public MeshResource(Microsoft.Web.AtomPub.ServiceDocument document)
         {
             if ((document == null))
             {
@@ -387,7 +387,7 @@ namespace Microsoft.LiveFX.ResourceModel
             }
             this.underlyingDocument = document;
             this.baseUri = document.BaseUri;
-            System.ServiceModel.Syndication.Workspace workspace = document.Workspaces[0];
+            Microsoft.Web.AtomPub.Workspace workspace = document.Workspaces[0];
             // When the workspace has element extensions, only the first one is read, as a
             // ProvisionedUser, and a null result rejects the document. With no extensions
             // provisionedUser stays null and no error is raised.
@@ -405,7 +405,7 @@ namespace Microsoft.LiveFX.ResourceModel
             // ignored. Each matched collection stores its base-relative link and then its
             // expansion under that same key, which is why LoadResourceCollectionFromExpansion
             // relativizes its argument the same way before looking it up.
-            foreach (System.ServiceModel.Syndication.ResourceCollectionInfo collection in workspace.Collections)
+            foreach (Microsoft.Web.AtomPub.ResourceCollection collection in workspace.Collections)
             {
                 string title;
                 title = collection.Title.Text.ToString();
@@ -413,37 +413,37 @@ namespace Microsoft.LiveFX.ResourceModel
                 {
                     if ((title == "Devices"))
                     {
-                        this.devicesLink = Resource.MakeBaseRelativeUrl(this.BaseUri, collection.Link);
+                        this.devicesLink = Resource.MakeBaseRelativeUrl(this.BaseUri, collection.Uri);
                         this.LoadExpansion(this.devicesLink, collection.ElementExtensions);
                         continue;
                     }
                     if ((title == "News"))
                     {
-                        this.newsFeedLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
+                        this.newsFeedLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
                         this.LoadExpansion(this.newsFeedLink, collection.ElementExtensions);
                         continue;
                     }
                     if ((title == "InstalledApplications"))
                     {
-                        this.installedApplicationsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
+                        this.installedApplicationsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
                         this.LoadExpansion(this.installedApplicationsLink, collection.ElementExtensions);
                         continue;
                     }
                     if ((title == "Applications"))
                     {
-                        this.applicationsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
+                        this.applicationsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
                         this.LoadExpansion(this.applicationsLink, collection.ElementExtensions);
                         continue;
                     }
                     if ((title == "NotificationQueues"))
                     {
-                        this.notificationQueuesLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
+                        this.notificationQueuesLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
                         this.LoadExpansion(this.notificationQueuesLink, collection.ElementExtensions);
                         continue;
                     }
                     if ((title == "MeshObjects"))
                     {
-                        this.meshObjectsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
+                        this.meshObjectsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
                         this.LoadExpansion(this.meshObjectsLink, collection.ElementExtensions);
                         continue;
                     }
@@ -565,7 +565,8 @@ namespace Microsoft.LiveFX.ResourceModel
         /// </summary>
         public static Microsoft.LiveFX.ResourceModel.MeshResource LoadFromAtom10(System.Xml.XmlReader reader)
         {
-            System.ServiceModel.Syndication.ServiceDocument serviceDocument = System.ServiceModel.Syndication.ServiceDocument.Load(reader);
+            Microsoft.Web.AtomPub.ServiceDocument serviceDocument = new Microsoft.Web.AtomPub.ServiceDocument();
+            serviceDocument.ReadFrom(reader);
             return new MeshResource(serviceDocument);
         }
         
@@ -603,7 +604,7 @@ namespace Microsoft.LiveFX.ResourceModel
         /// Same as calling the constructor. The result wraps the given document instance itself, so
         /// later changes to that document show up in SaveAsAtom10 and ToServiceDocument.
         /// </summary>
-        public static Microsoft.LiveFX.ResourceModel.MeshResource FromServiceDocument(System.ServiceModel.Syndication.ServiceDocument document)
+        public static Microsoft.LiveFX.ResourceModel.MeshResource FromServiceDocument(Microsoft.Web.AtomPub.ServiceDocument document)
         {
             Microsoft.LiveFX.ResourceModel.MeshResource meshResource = new Microsoft.LiveFX.ResourceModel.MeshResource(document);
             return meshResource;
@@ -645,10 +646,10 @@ namespace Microsoft.LiveFX.ResourceModel
         /// </summary>
         public void SaveAsAtom10(System.Xml.XmlWriter writer)
         {
-            this.underlyingDocument.Save(writer);
+            this.underlyingDocument.WriteTo(writer);
         }
         
-        public System.ServiceModel.Syndication.ServiceDocument ToServiceDocument()
+        public Microsoft.Web.AtomPub.ServiceDocument ToServiceDocument()
         {
             return this.underlyingDocument;
         }

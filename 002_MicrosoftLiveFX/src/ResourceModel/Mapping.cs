@@ -190,7 +190,7 @@ namespace Microsoft.LiveFX.ResourceModel
             }
         }
 
-        static readonly ResourceDescription Description;
+        static readonly ResourceDescription Description = new ResourceDescription(typeof(MappingResource));
 
         [DataMember(Name = "MeshObjectLink", EmitDefaultValue = false)]
         internal Uri meshObjectLink;

@@ -23,7 +23,13 @@ namespace Microsoft.LiveFX.ResourceModel
         /// <summary>
         /// ResourceDescription of NotificationQueue.
         /// </summary>
-        private static ResourceDescription Description;
+        private static ResourceDescription Description = new ResourceDescription(
+            Resource.BaseDescription.Name,
+            typeof(NotificationQueueResource),
+            typeof(Resource),
+            true,
+            null)
+            .AddProperty(new LinkPropertyDescription("NotificationsLink", "LiveFX/Notifications"));
 
         /// <summary>
         /// Address used to get new notification.

@@ -56,7 +56,13 @@ namespace Microsoft.LiveFX.ResourceModel
         /// <summary>
         /// Resource description for a notification.
         /// </summary>
-        private static ResourceDescription Description;
+        private static ResourceDescription Description = new ResourceDescription(
+            Resource.BaseDescription.Name,
+            typeof(NotificationResource),
+            typeof(Resource),
+            true,
+            null)
+            .AddProperty(new LinkPropertyDescription("ResourceLink", "LiveFX/Resource"));
 
         /// <summary>
         /// The resource link.

@@ -109,6 +109,11 @@ namespace Microsoft.LiveFX.ResourceModel
         private bool emitJson;
 
         /// <summary>
+        /// The description of the base resource type; the resource types register theirs under its Name.
+        /// </summary>
+        internal static readonly ResourceDescription BaseDescription = new ResourceDescription(typeof(Resource));
+
+        /// <summary>
         /// Passed to the data contract serializers when loading plain XML or expansions. It lets
         /// them resolve content, profile, description, script statement, collection and array types
         /// that appear where a base or object type is declared. A type absent here cannot be read

@@ -15,8 +15,8 @@ using System.Runtime.Serialization.Json;
 using System.ServiceModel.Syndication;
 using System.Xml;
 using Microsoft.LiveFX.ResourceModel.Description;
-using ServiceDocument = System.ServiceModel.Syndication.ServiceDocument;
-using Workspace = System.ServiceModel.Syndication.Workspace;
+using ServiceDocument = Microsoft.Web.AtomPub.ServiceDocument;
+using Workspace = Microsoft.Web.AtomPub.Workspace;
 
 namespace Microsoft.LiveFX.ResourceModel
 {
@@ -63,9 +63,15 @@ namespace Microsoft.LiveFX.ResourceModel
         internal Dictionary<Uri, ExpansionInfo> expansions;
 
         /// <summary>
-        /// Description of this resource type; nothing here fills it.
+        /// Registers this type under the base resource name and pairs each public link property
+        /// with its relation name: mesh, script, profiles and contacts.
         /// </summary>
-        private static ResourceDescription Description;
+        private static ResourceDescription Description = new
+            ResourceDescription(Resource.BaseDescription.Name, typeof(ServiceDocumentResource), typeof(Resource), true, null)
+            .AddProperty(new LinkPropertyDescription("MeshLink", "mesh"))
+            .AddProperty(new LinkPropertyDescription("ScriptLink", "script"))
+            .AddProperty(new LinkPropertyDescription("ProfilesLink", "profiles"))
+            .AddProperty(new LinkPropertyDescription("ContactsLink", "contacts"));
 
         /// <summary>
         /// The underlying Atom service document.
@@ -103,7 +109,7 @@ namespace Microsoft.LiveFX.ResourceModel
             // Collections are matched by exact, case-sensitive title, and unknown titles are
             // skipped, so a link with no matching collection stays null. If two collections share
             // a title, the later one's link replaces the earlier.
-            foreach (System.ServiceModel.Syndication.ResourceCollectionInfo collection in workspace.Collections)
+            foreach (Microsoft.Web.AtomPub.ResourceCollection collection in workspace.Collections)
             {
                 switch (collection.Title.Text.ToString())
                 {
@@ -111,23 +117,23 @@ namespace Microsoft.LiveFX.ResourceModel
                         // Links are stored relative to baseUri through MakeBaseRelativeUrl. The
                         // link properties turn them back through GetAbsoluteUri, and expansion
                         // lookups use the same relative form as their key.
-                        this.meshLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
+                        this.meshLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
                         this.LoadExpansion(this.meshLink, collection.ElementExtensions);
                         break;
 
                     case "Profiles":
-                        this.profilesLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
+                        this.profilesLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
                         this.LoadExpansion(this.profilesLink, collection.ElementExtensions);
                         break;
 
                     case "Contacts":
-                        this.contactsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
+                        this.contactsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
                         this.LoadExpansion(this.contactsLink, collection.ElementExtensions);
                         break;
 
                     // Script collections get a link but no expansion lookup.
                     case "Script":
-                        this.scriptLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
+                        this.scriptLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
                         break;
                 }
             }
@@ -182,7 +188,8 @@ namespace Microsoft.LiveFX.ResourceModel
         {
             // Parses the Atom service document and then runs it through the constructor, so the
             // same workspace and collection checks apply.
-            ServiceDocument source = ServiceDocument.Load(reader);
+            ServiceDocument source = new ServiceDocument();
+            source.ReadFrom(reader);
 
             return new ServiceDocumentResource(source);
         }
@@ -297,7 +304,7 @@ namespace Microsoft.LiveFX.ResourceModel
         {
             // Writes the document kept from construction; the link fields and expansions held here
             // are not written back into it.
-            this.underlyingDocument.Save(writer);
+            this.underlyingDocument.WriteTo(writer);
         }
 
         /// <summary>

@@ -22,9 +22,12 @@ namespace Microsoft.LiveFX.ResourceModel
     public sealed class SubscriptionResource : Resource
     {
         /// <summary>
-        /// Description of this resource type; nothing here fills it.
+        /// Pairs the NotificationQueueLink property with the LiveFX/Notifications relation in the
+        /// resource description.
         /// </summary>
-        private static ResourceDescription Description;
+        private static ResourceDescription Description = new
+            ResourceDescription(Resource.BaseDescription.Name, typeof(SubscriptionResource), typeof(Resource), true, null)
+            .AddProperty(new LinkPropertyDescription("NotificationQueueLink", "LiveFX/Notifications"));
 
         /// <summary>
         /// Notification queue link.

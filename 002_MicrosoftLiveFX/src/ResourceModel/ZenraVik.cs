@@ -20,11 +20,15 @@ namespace Microsoft.LiveFX.ResourceModel {
     using System.ServiceModel;
     using System.ServiceModel.Description;
     using System.ServiceModel.Syndication;
+    using System.ServiceModel.Web;
     using System.Text;
     using System.Xml;
     using Microsoft.LiveFX;
     using Microsoft.LiveFX.ResourceModel;
     using Microsoft.LiveFX.ResourceModel.Description;
+    using Microsoft.Web.AtomPub;
+    using ServiceDocument = Microsoft.Web.AtomPub.ServiceDocument;
+    using Workspace = Microsoft.Web.AtomPub.Workspace;
     [DataContract(Namespace="http://user.windows.net", Name="MeshObjectActivity")]
     public sealed class MeshObjectActivityResource : Resource {
         [DataMember(EmitDefaultValue=false, Name="MaxAge")]
@@ -249,11 +253,11 @@ namespace Microsoft.LiveFX.ResourceModel {
             // Only a collection whose title is exactly "MeshObjects" (case-sensitive) is used. Its
             // link is stored relative to the document base, and the expansion cached for it is
             // stored under that same relative URL.
-            foreach (System.ServiceModel.Syndication.ResourceCollectionInfo collection in plan.Collections) {
+            foreach (Microsoft.Web.AtomPub.ResourceCollection collection in plan.Collections) {
                 string entryName = collection.Title.Text.ToString();
                 if ((entryName != null) 
                             && (entryName == "MeshObjects")) {
-                    this.meshObjectsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Link);
+                    this.meshObjectsLink = Resource.MakeBaseRelativeUrl(this.baseUri, collection.Uri);
                     this.LoadExpansion(this.meshObjectsLink, collection.ElementExtensions);
                 }
             }
@@ -277,7 +281,8 @@ namespace Microsoft.LiveFX.ResourceModel {
         /// applies.
         /// </summary>
         public static FederatedStorageResource LoadFromAtom10(XmlReader reader) {
-            ServiceDocument tempServiceDocument = ServiceDocument.Load(reader);
+            ServiceDocument tempServiceDocument = new ServiceDocument();
+            tempServiceDocument.ReadFrom(reader);
             return new FederatedStorageResource(tempServiceDocument);
         }
         public static FederatedStorageResource LoadFromPlainOldXml(XmlReader reader) {
@@ -320,7 +325,7 @@ namespace Microsoft.LiveFX.ResourceModel {
         /// JSON deserialization holds none.
         /// </summary>
         public void SaveAsAtom10(XmlWriter writer) {
-            this.underlyingDocument.Save(writer);
+            this.underlyingDocument.WriteTo(writer);
         }
         public ServiceDocument ToServiceDocument() {
             return this.underlyingDocument;

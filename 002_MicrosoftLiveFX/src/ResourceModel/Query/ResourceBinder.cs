@@ -7,6 +7,7 @@
  * currentResourceSet is where options attach, and projection holds the one lambda allowed. Bind
  * runs one fresh binder per tree.
  */
+using System.Data.DLinq;
 namespace Microsoft.LiveFX.ResourceModel.Query {
     using System;
     using System.Collections.Generic;

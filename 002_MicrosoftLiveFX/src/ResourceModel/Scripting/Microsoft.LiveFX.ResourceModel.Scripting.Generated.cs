@@ -24,6 +24,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
     using System.Xml.Serialization;
     using System.Runtime.Serialization;
     using System.ServiceModel;
+    using System.ServiceModel.Web;
     using System.ServiceModel.Syndication;
     using Microsoft.LiveFX.ResourceModel.Scripting;
     using Microsoft.LiveFX.ResourceModel.Scripting.Runtime;

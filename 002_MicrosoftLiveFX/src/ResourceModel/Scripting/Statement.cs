@@ -22,6 +22,7 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Xml;
 using Microsoft.LiveFX.ResourceModel.Scripting.Runtime;
+using Microsoft.LiveFX.ResourceModel.Scripting.Services.Json;
 
 namespace Microsoft.LiveFX.ResourceModel.Scripting
 {

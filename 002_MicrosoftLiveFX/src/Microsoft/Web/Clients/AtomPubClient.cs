@@ -13,11 +13,11 @@ namespace Microsoft.Web.Clients
 {
     public static class AtomPubClient
     {
-        public static ServiceDocument ReadServiceDocument(Uri url, SyndicationOperationContext context)
+        public static Microsoft.Web.AtomPub.ServiceDocument ReadServiceDocument(Uri url, SyndicationOperationContext context)
         {
-            context.SetAcceptHeaders<ServiceDocument>();
+            context.SetAcceptHeaders<Microsoft.Web.AtomPub.ServiceDocument>();
             Stream body = HttpClient.Send(url, "GET", null, context);
-            return IsEmpty(body) ? null : (ServiceDocument)context.DeserializeServiceDocument(body);
+            return IsEmpty(body) ? null : (Microsoft.Web.AtomPub.ServiceDocument)context.DeserializeServiceDocument(body);
         }
 
         public static SyndicationFeed ReadCollectionResource(Uri url, SyndicationOperationContext context)

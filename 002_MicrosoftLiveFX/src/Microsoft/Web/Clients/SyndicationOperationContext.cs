@@ -1494,7 +1494,7 @@ namespace Microsoft.Web.Clients {
 
       // Defaults to the ServiceDocument type, which the formatter branch below creates.
       if (this.typeToDeserialize == null) {
-        this.typeToDeserialize = typeof(System.ServiceModel.Syndication.ServiceDocument);
+        this.typeToDeserialize = typeof(Microsoft.Web.AtomPub.ServiceDocument);
       }
 
       string contentType = this.GetResponseContentType();
@@ -1504,12 +1504,12 @@ namespace Microsoft.Web.Clients {
       // application/atomsvc+xml; for example, "application/atomsvc+xml; charset=utf-8" takes this
       // branch.
       if (string.IsNullOrEmpty(contentType) || contentType.StartsWith(SyndicationOperationContext.DefaultServiceDocumentContentType)) {
-        System.ServiceModel.Syndication.AtomPub10ServiceDocumentFormatter formatter = new System.ServiceModel.Syndication.AtomPub10ServiceDocumentFormatter(typeToDeserialize);
+        Microsoft.Web.AtomPub.ServiceDocumentFormatter formatter = new Microsoft.Web.AtomPub.ServiceDocumentFormatter(typeToDeserialize);
         // CreateXmlReader closes the stream when the reader is disposed and skips comments and
         // whitespace, so the stream cannot be read again afterwards.
         using (XmlReader reader = CreateXmlReader(stream)) {
           formatter.ReadFrom(reader);
-          serviceDocument = formatter.Document;
+          serviceDocument = formatter.ServiceDocument;
         }
       } else if (IsPox(contentType)) {
         DataContractSerializer ds = new DataContractSerializer(this.typeToDeserialize, this.KnownTypes);
@@ -1544,16 +1544,16 @@ namespace Microsoft.Web.Clients {
       }
 
       if (this.typeToDeserialize == null) {
-        this.typeToDeserialize = typeof(System.ServiceModel.Syndication.CategoriesDocument);
+        this.typeToDeserialize = typeof(Microsoft.Web.AtomPub.CategoryDocument);
       }
 
       string contentType = this.GetResponseContentType();
       object categoryDocument = null;
       if (string.IsNullOrEmpty(contentType) || contentType.StartsWith(SyndicationOperationContext.DefaultCategoryDocumentContentType)) {
-        System.ServiceModel.Syndication.CategoriesDocumentFormatter formatter = new System.ServiceModel.Syndication.AtomPub10CategoriesDocumentFormatter();
+        Microsoft.Web.AtomPub.CategoryDocumentFormatter formatter = new Microsoft.Web.AtomPub.CategoryDocumentFormatter(typeToDeserialize);
         using (XmlReader reader = XmlReader.Create(stream)) {
           formatter.ReadFrom(reader);
-          categoryDocument = formatter.Document;
+          categoryDocument = formatter.CategoryDocument;
         }
       } else if (IsPox(contentType)) {
         DataContractSerializer ds = new DataContractSerializer(this.typeToDeserialize, this.KnownTypes);
@@ -1684,9 +1684,9 @@ namespace Microsoft.Web.Clients {
         defaultAcceptHeader = DefaultEntryContentType;
       } else if (typeof(SyndicationFeed).IsAssignableFrom(typeof(T))) {
         defaultAcceptHeader = DefaultFeedContentType;
-      } else if (typeof(System.ServiceModel.Syndication.ServiceDocument).IsAssignableFrom(typeof(T))) {
+      } else if (typeof(Microsoft.Web.AtomPub.ServiceDocument).IsAssignableFrom(typeof(T))) {
         defaultAcceptHeader = DefaultServiceDocumentContentType;
-      } else if (typeof(System.ServiceModel.Syndication.CategoriesDocument).IsAssignableFrom(typeof(T))) {
+      } else if (typeof(Microsoft.Web.AtomPub.CategoryDocument).IsAssignableFrom(typeof(T))) {
         defaultAcceptHeader = DefaultCategoryDocumentContentType;
       } else {
         defaultAcceptHeader = "text/xml";
