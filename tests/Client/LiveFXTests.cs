@@ -148,26 +148,17 @@ namespace Tests.Client
             Assert.Null(Find(contacts, name));
         }
 
-        /// <summary>A live item for resources the client has no item type for (mesh objects, data feeds).</summary>
-        class Item<T> : LiveItem<T> where T : Resource, new()
+        static MeshObject NewMeshObject(LiveOperatingEnvironment env, string title)
         {
-            public Item() { }
-            public Item(T resource) : base(resource) { }
-        }
-
-        static T Post<T>(LiveOperatingEnvironment env, Uri feed, T resource) where T : Resource, new()
-        {
-            var item = new Item<T>(resource);
-            new LiveItemCollection<Item<T>, T>(feed, env).Add(ref item);
-            return item.Resource;
+            var meshObject = new MeshObject(new MeshObjectResource { Title = title });
+            env.Mesh.MeshObjects.Add(ref meshObject);
+            return meshObject;
         }
 
         [Fact]
         public void NewsMessageIsPosted()
         {
-            var env = Connect("erin");
-            var meshObject = Post(env, new Uri(ServiceUrl + "Mesh/MeshObjects"), new MeshObjectResource { Title = "Board" });
-            var news = new NewsItemCollection(new LiveItemCollection<NewsItem, NewsItemResource>(meshObject.NewsFeedLink, env), meshObject);
+            var news = NewMeshObject(Connect("erin"), "Board").News;
             news.AddNewsMessage("Gone fishing");
             news.Load();
             var posted = news.Entries.Single().Resource;
@@ -186,73 +177,79 @@ namespace Tests.Client
             Assert.Equal("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==", Convert.ToBase64String(thumbnail.ToArray()));
         }
 
-        static DataFeedResource NewFeed(LiveOperatingEnvironment env)
+        static DataFeed NewFeed(LiveOperatingEnvironment env)
         {
-            var meshObject = Post(env, new Uri(ServiceUrl + "Mesh/MeshObjects"), new MeshObjectResource { Title = "Files" });
-            return Post(env, meshObject.DataFeedsLink, new DataFeedResource { Title = "Files" });
+            var feed = new DataFeed(new DataFeedResource { Title = "Files" });
+            NewMeshObject(env, "Files").DataFeeds.Add(ref feed);
+            return feed;
+        }
+
+        static byte[] Media(DataEntry entry)
+        {
+            var read = new System.IO.MemoryStream();
+            entry.ReadMediaResource(read);
+            return read.ToArray();
         }
 
         [Fact]
-        public void MediaUploadedIsReadBackAndPreAuthenticated()
+        public void MediaIsUploadedReplacedAndPreAuthenticated()
         {
-            var env = Connect("erin");
-            var feed = NewFeed(env);
-            var entries = new DataEntryCollection(feed.DataEntriesLink, env) { MediaResourcesUrl = feed.MediaResourcesLink };
+            var entries = NewFeed(Connect("erin")).DataEntries;
             byte[] bytes = { 0, 1, 2, 254, 255 };
             var entry = entries.Add(new System.IO.MemoryStream(bytes), "a.bin", "application/octet-stream");
-            var read = new System.IO.MemoryStream();
-            entry.ReadMediaResource(read);
-            Assert.Equal(bytes, read.ToArray());
+            Assert.Equal(bytes, Media(entry));
             Assert.Equal(bytes, new WebClient().DownloadData(entry.GetPreAuthMediaUrl()));
+            entry.UpdateMediaResource(new System.IO.MemoryStream(new byte[] { 9, 8 }), "application/octet-stream");
+            entries.Load();
+            Assert.Equal(new byte[] { 9, 8 }, Media(entries.Entries.Single()));
             Assert.Equal(1, entries.Count);
         }
 
         [Fact]
-        public void SyncEntriesKeepHistoryAndResolveConflicts()
+        public void SyncEntriesKeepHistoryResolveConflictsAndStageMedia()
         {
-            var env = Connect("erin");
-            var feed = NewFeed(env);
-            Func<string, SyncEntryCollection> open = by => new SyncEntryCollection(new LiveItemCollection<DataEntry, DataEntryResource>(feed.SyncEntriesLink, env)) { By = by };
-            var ann = open("ann");
-            ann.Load();
+            var feed = NewFeed(Connect("erin"));
+            var ann = feed.SyncEntries;
+            ann.By = "ann";
             var entry = new DataEntry("note");
             ann.Add(ref entry);
+            ann.Add(new System.IO.MemoryStream(new byte[] { 7, 8 }), "c.bin", "application/octet-stream");
             ann.Synchronize();
-            var mine = ann.Entries.Single();
+            Assert.Equal(new byte[] { 7, 8 }, Media(ann.Entries.Single(e => e.Resource.Title == "c.bin")));
+            var mine = ann.Entries.Single(e => e.Resource.Title == "note");
             Assert.Equal("ann", mine.Resource.Sync.Histories.Single().By);
 
-            var bob = open("bob");
-            var theirs = bob.Entries.Single();
+            var bob = Connect("erin").Mesh.MeshObjects.Entries.SelectMany(o => o.DataFeeds.Entries).Single(f => f.Resource.Id == feed.Resource.Id).SyncEntries;
+            bob.By = "bob";
+            var theirs = bob.Entries.Single(e => e.Resource.Title == "note");
             mine.Resource.Title = "note by ann";
             mine.Update();
             ann.Synchronize();
             theirs.Resource.Title = "note by bob";
             theirs.Update();
             bob.Synchronize();
-            var conflicted = bob.Entries.Single();
+            var conflicted = bob.Entries.Single(e => e.Resource.Title != "c.bin");
             Assert.Equal("note by ann", conflicted.Resource.Title);
             conflicted.ResolveConflict(conflicted.Resource.Sync.Conflicts.Single());
             bob.Synchronize();
 
-            var merged = open("cy").Entries.Single().Resource.Sync;
+            ann.Load();
+            var merged = ann.Entries.Single(e => e.Resource.Title != "c.bin").Resource.Sync;
             Assert.Empty(merged.Conflicts);
             Assert.Equal(3u, merged.Updates);
             Assert.Equal(new[] { "bob", "ann" }, merged.Histories.Select(h => h.By).Distinct());
         }
 
         [Fact]
-        public void ChangeByAnotherClientIsNotified()
+        public void NewsOfAWatchedMeshObjectIsNotified()
         {
             // The notification manager keeps an async operation open for its life; xunit's context would wait for it.
             SynchronizationContext.SetSynchronizationContext(null);
-            var watched = Connect("erin").Contacts;
+            var watched = NewMeshObject(Connect("erin"), "Watched");
             var notified = new ManualResetEvent(false);
-            watched.ChangeNotificationReceived += (s, e) => notified.Set();
-            var contact = new Contact(new ContactResource { GivenName = "Wes" + Guid.NewGuid() });
-            var other = Connect("erin").Contacts;
-            other.Add(ref contact);
+            watched.News.ChangeNotificationReceived += (s, e) => notified.Set();
+            Connect("erin").Mesh.MeshObjects.Entries.Single(o => o.Resource.Id == watched.Resource.Id).News.AddNewsMessage("Hello");
             Assert.True(notified.WaitOne(20000));
-            other.Remove(contact);
         }
 
         [Fact]

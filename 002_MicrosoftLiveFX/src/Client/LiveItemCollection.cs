@@ -34,6 +34,7 @@ public class LiveItemCollection<TMeshItem, TResource>
     /// <summary>
     /// Optional callback handed to each MeshItemPage built on load; it is null when the
     /// two-argument constructor is used.
+    /// Each item an add builds is handed to it as well.
     /// </summary>
     private readonly MeshItemLoadCallback<TMeshItem> meshItemLoadCallback;
 
@@ -378,6 +379,9 @@ public class LiveItemCollection<TMeshItem, TResource>
         TMeshItem item = new TMeshItem();
         // Builds the item with the response ETag, so a later Remove can send that tag as If-Match.
         item.Reload(new LiveItem<TResource>.LoadResult(responseItem, this.LiveOperatingEnvironment, context.ETag));
+        if (this.meshItemLoadCallback != null) {
+            this.meshItemLoadCallback(item);
+        }
 
         // Only add if loaded
         if (this.resourcePage != null) {
@@ -531,6 +535,9 @@ public class LiveItemCollection<TMeshItem, TResource>
                     if (c.WasOperationSuccessful && responseItem != null) {
                         item = new TMeshItem();
                         item.Reload(new LiveItem<TResource>.LoadResult(responseItem, this.LiveOperatingEnvironment, context.ETag));
+                        if (this.meshItemLoadCallback != null) {
+                            this.meshItemLoadCallback(item);
+                        }
 
                         // Only add if loaded
                         if (this.resourcePage != null) {
@@ -668,6 +675,9 @@ public class LiveItemCollection<TMeshItem, TResource>
         // as the public Add.
         TMeshItem item = new TMeshItem();
         item.Reload(new LiveItem<TResource>.LoadResult(responseItem, this.LiveOperatingEnvironment, context.ETag));
+        if (this.meshItemLoadCallback != null) {
+            this.meshItemLoadCallback(item);
+        }
 
         // Only add if loaded
         if (this.resourcePage != null) {

@@ -1,7 +1,7 @@
 /*
  * The client's entry point. Connect keeps the token, its type and the access options, reads the
  * AtomPub service document at the given address and opens the collections it names (Contacts and
- * Profiles). Every request of the client files takes its context from
+ * Profiles), and the MeshObjects collection of the mesh document it links. Every request of the client files takes its context from
  * CreateSyndicationOperationContext, which carries the token and the environment's cookies. The
  * notification manager is made on first use, with the service address as its base.
  */
@@ -63,6 +63,12 @@ public sealed class LiveOperatingEnvironment {
         }
 
         ServiceDocumentResource service = new ServiceDocumentResource(document);
+        var meshDocument = AtomPubClient.ReadServiceDocument(service.MeshLink, context);
+        if (!context.WasOperationSuccessful) {
+            throw ExceptionUtility.FormatException(context);
+        }
+
+        this.Mesh.MeshObjects = new LiveItemCollection<MeshObject, MeshObjectResource>(new MeshResource(meshDocument).MeshObjectsLink, this);
         this.Contacts = new LiveItemCollection<Contact, ContactResource>(service.ContactsLink, this);
         this.Profiles = new ProfileCollection(new LiveItemCollection<Profile, ProfileResource>(service.ProfilesLink, this));
         this.scope = scope;
@@ -105,7 +111,7 @@ public sealed class LiveOperatingEnvironment {
 }
 
 /// <summary>
-/// The user's mesh; it carries the access options its collections follow.
+/// The user's mesh: its mesh objects, and the access options its collections follow.
 /// </summary>
 public sealed class Mesh {
     internal Mesh(LiveItemAccessOptions options) {
@@ -113,6 +119,11 @@ public sealed class Mesh {
     }
 
     public LiveItemAccessOptions LiveItemAccessOptions { get; private set; }
+
+    /// <summary>
+    /// The collection titled "MeshObjects" in the mesh document.
+    /// </summary>
+    public LiveItemCollection<MeshObject, MeshObjectResource> MeshObjects { get; internal set; }
 }
 
 /// <summary>

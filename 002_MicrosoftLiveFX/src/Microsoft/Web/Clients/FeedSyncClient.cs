@@ -1,8 +1,8 @@
 /*
  * FeedSync operations against a feed store: synchronizing posts a whole feed of FeedSync items to
  * the collection and returns the merged feed the service answers with; a media upload posts raw
- * media to a staging area and returns, as an edit-media link, the address the service gives in its
- * Location header.
+ * media to a staging area and returns the edit-media link of the media link entry the service
+ * answers with, which addresses the staged media itself.
  */
 using System;
 using System.IO;
@@ -26,13 +26,21 @@ namespace Microsoft.Web.Clients
 
         public static SyndicationLink UploadMediaResource(Uri url, Stream mediaResource, SyndicationOperationContext context)
         {
-            HttpClient.Send(url, "POST", stream => mediaResource.CopyTo(stream), context);
-            if (!context.WasOperationSuccessful || string.IsNullOrEmpty(context.Location))
+            Stream body = HttpClient.Send(url, "POST", stream => mediaResource.CopyTo(stream), context);
+            if (!context.WasOperationSuccessful || AtomPubClient.IsEmpty(body))
             {
                 return null;
             }
 
-            return new SyndicationLink(new Uri(url, context.Location), "edit-media", null, context.RequestContentType, 0);
+            foreach (SyndicationLink link in ((SyndicationItem)context.DeserializeEntry(body)).Links)
+            {
+                if (string.Equals(link.RelationshipType, "edit-media", StringComparison.OrdinalIgnoreCase))
+                {
+                    return new SyndicationLink(new Uri(url, link.Uri), "edit-media", null, context.RequestContentType, 0);
+                }
+            }
+
+            return null;
         }
 
         public static void UploadMediaResourceAsync(Uri url, Stream mediaResource, SyndicationOperationContext context, SyndicationResourceCallback<SyndicationLink> callback)
