@@ -1,9 +1,10 @@
 /*
  * The client's entry point. Connect keeps the token, its type and the access options, reads the
  * AtomPub service document at the given address and opens the collections it names (Contacts and
- * Profiles), and the MeshObjects collection of the mesh document it links. Every request of the client files takes its context from
- * CreateSyndicationOperationContext, which carries the token and the environment's cookies. The
- * notification manager is made on first use, with the service address as its base.
+ * Profiles), and the MeshObjects collection of the mesh document it links. Every request of the
+ * client files takes its context from CreateSyndicationOperationContext, which carries the token
+ * and the environment's cookies. The notification manager is made on first use, with the service
+ * address as its base.
  */
 namespace Microsoft.LiveFX.Client {
 using System;
