@@ -1,10 +1,10 @@
 /*
  * The client's entry point. Connect keeps the token, its type and the access options, reads the
  * AtomPub service document at the given address and opens the collections it names (Contacts and
- * Profiles), and the MeshObjects collection of the mesh document it links. Every request of the
- * client files takes its context from CreateSyndicationOperationContext, which carries the token
- * and the environment's cookies. The notification manager is made on first use, with the service
- * address as its base.
+ * Profiles), and the mesh it links, whose document is read when its MeshObjects are first asked
+ * for. Every request of the client files takes its context from CreateSyndicationOperationContext,
+ * which carries the token and the environment's cookies. The notification manager is made on first
+ * use, with the service address as its base.
  */
 namespace Microsoft.LiveFX.Client {
 using System;
@@ -56,7 +56,6 @@ public sealed class LiveOperatingEnvironment {
         this.TokenType = tokenType;
         this.Cookies = new CookieContainer();
         this.LiveItemAccessOptions = options;
-        this.Mesh = new Mesh(options);
         SyndicationOperationContext context = this.CreateSyndicationOperationContext(false);
         var document = AtomPubClient.ReadServiceDocument(scope, context);
         if (!context.WasOperationSuccessful) {
@@ -64,12 +63,7 @@ public sealed class LiveOperatingEnvironment {
         }
 
         ServiceDocumentResource service = new ServiceDocumentResource(document);
-        var meshDocument = AtomPubClient.ReadServiceDocument(service.MeshLink, context);
-        if (!context.WasOperationSuccessful) {
-            throw ExceptionUtility.FormatException(context);
-        }
-
-        this.Mesh.MeshObjects = new LiveItemCollection<MeshObject, MeshObjectResource>(new MeshResource(meshDocument).MeshObjectsLink, this);
+        this.Mesh = new Mesh(this, service.MeshLink);
         this.Contacts = new LiveItemCollection<Contact, ContactResource>(service.ContactsLink, this);
         this.Profiles = new ProfileCollection(new LiveItemCollection<Profile, ProfileResource>(service.ProfilesLink, this));
         this.scope = scope;
@@ -115,16 +109,38 @@ public sealed class LiveOperatingEnvironment {
 /// The user's mesh: its mesh objects, and the access options its collections follow.
 /// </summary>
 public sealed class Mesh {
-    internal Mesh(LiveItemAccessOptions options) {
-        this.LiveItemAccessOptions = options;
+    private readonly LiveOperatingEnvironment liveOperatingEnvironment;
+    private readonly Uri meshLink;
+    private LiveItemCollection<MeshObject, MeshObjectResource> meshObjects;
+
+    internal Mesh(LiveOperatingEnvironment liveOperatingEnvironment, Uri meshLink) {
+        this.liveOperatingEnvironment = liveOperatingEnvironment;
+        this.meshLink = meshLink;
     }
 
-    public LiveItemAccessOptions LiveItemAccessOptions { get; private set; }
+    public LiveItemAccessOptions LiveItemAccessOptions {
+        get { return this.liveOperatingEnvironment.LiveItemAccessOptions; }
+    }
 
     /// <summary>
-    /// The collection titled "MeshObjects" in the mesh document.
+    /// The collection titled "MeshObjects" in the mesh document, which is read on first use; a
+    /// failed read throws.
     /// </summary>
-    public LiveItemCollection<MeshObject, MeshObjectResource> MeshObjects { get; internal set; }
+    public LiveItemCollection<MeshObject, MeshObjectResource> MeshObjects {
+        get {
+            if (this.meshObjects == null) {
+                SyndicationOperationContext context = this.liveOperatingEnvironment.CreateSyndicationOperationContext(false);
+                var document = AtomPubClient.ReadServiceDocument(this.meshLink, context);
+                if (!context.WasOperationSuccessful) {
+                    throw ExceptionUtility.FormatException(context);
+                }
+
+                this.meshObjects = new LiveItemCollection<MeshObject, MeshObjectResource>(new MeshResource(document).MeshObjectsLink, this.liveOperatingEnvironment);
+            }
+
+            return this.meshObjects;
+        }
+    }
 }
 
 /// <summary>
