@@ -249,15 +249,16 @@ namespace Tests.BelvaTo
         {
             using (var boxes = new MessageBoxes())
             {
-                Open(outlook: new[] { "ann@example.com", "ben@example.com" });
+                Open(outlook: new[] { "ann@example.com", "ben@example.com", "cy+news@example.com" });
                 Get<Button>("btloadlocalcontacts").PerformClick();
                 Get<Button>("button2").PerformClick();
                 Get<Button>("btnpreview").PerformClick();
                 TakeQuit();
                 Assert.False(form.Visible);
                 string opened = Opened();
-                Assert.Contains("== " + Service.Base + "tellafriend/sendemails.php?AID=AFF7&emails=ann@example.com\\nben@example.com\\n", opened);
-                Assert.Contains("Affiliate ID: AFF7</p><p>Invitations sent to 2 addresses", opened);
+                Assert.Contains("== " + Service.Base + "tellafriend/sendemails.php?AID=AFF7&emails=ann%40example.com\\nben%40example.com\\ncy%2Bnews%40example.com\\n", opened);
+                Assert.Contains("Affiliate ID: AFF7</p><p>Invitations sent to 3 addresses", opened);
+                Assert.Contains("<li>cy+news@example.com</li>", opened);
             }
         }
     }

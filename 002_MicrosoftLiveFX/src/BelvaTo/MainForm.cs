@@ -267,7 +267,7 @@ namespace BelvaTo
 			string AID = "";
 			try{
 				RegistryKey obvavo = Registry.LocalMachine;
-			    obvavo = obvavo.OpenSubKey("SOFTWARE\\ObvaVo8", true);
+			    obvavo = obvavo.OpenSubKey("SOFTWARE\\ObvaVo8", false);
 			    
 			    AID = obvavo.GetValue("MyAffiliateID").ToString();
 		    }catch(Exception){
@@ -277,7 +277,7 @@ namespace BelvaTo
 			if(AID == ""){
 				try{ //try 64bit
 					RegistryKey obvavo = Registry.LocalMachine;
-				    obvavo = obvavo.OpenSubKey("SOFTWARE\\Wow6432Node\\ObvaVo8", true);
+				    obvavo = obvavo.OpenSubKey("SOFTWARE\\Wow6432Node\\ObvaVo8", false);
 				    
 				    AID = obvavo.GetValue("MyAffiliateID").ToString();
 			    }catch(Exception){
@@ -557,7 +557,7 @@ namespace BelvaTo
 					}
 
 				}catch (System.Exception e2) {
-					Console.WriteLine(e2.ToString());
+					MessageBox.Show("Could not read the address book.\n\n" + e2.Message, "Error Loading Contacts", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 			}
 		}
@@ -739,7 +739,7 @@ namespace BelvaTo
 		    string sendaddy = emailpreviewpage + "?AID=" + this.getFormAID();
 			sendaddy += "&emails=";
 			foreach (object o in  this.lboselectedrecipients.Items) {
-					sendaddy += o.ToString() + "\\n";
+					sendaddy += Uri.EscapeDataString(o.ToString()) + "\\n";
 			}
 			
 			System.Diagnostics.Process.Start(sendaddy);
