@@ -520,7 +520,7 @@ namespace Microsoft.LiveFX.Client
                     {
                         try
                         {
-                            this.OnUpdateMediaResourceAsync(mediaResource, mimeType);
+                            this.OnUpdateMediaResourceAsync(mediaResource, mimeType, true);
                         }
                         catch (Exception operationException)
                         {
@@ -580,6 +580,15 @@ namespace Microsoft.LiveFX.Client
         /// <param name="mediaResource">The media resource.</param>
         private void OnUpdateMediaResourceAsync(Stream mediaResource, string mimeType)
         {
+            this.OnUpdateMediaResourceAsync(mediaResource, mimeType, false);
+        }
+
+        /// <summary>
+        /// Updates the media resource during an asynchronous operation, optionally closing the
+        /// media stream once the upload has finished.
+        /// </summary>
+        private void OnUpdateMediaResourceAsync(Stream mediaResource, string mimeType, bool closeMediaResource)
+        {
             // Uploads to the staging area in the background; only once the link comes back is the
             // entry changed and the update continued.
             UploadMediaResourceToStagingAreaAsync(
@@ -590,6 +599,11 @@ namespace Microsoft.LiveFX.Client
                 mimeType,
                 delegate(SyndicationLink link, Exception ex)
                 {
+                    if (closeMediaResource && mediaResource != null)
+                    {
+                        mediaResource.Close();
+                    }
+
                     if (ex == null)
                     {
                         try
@@ -713,9 +727,15 @@ namespace Microsoft.LiveFX.Client
             // Builds a context carrying the slug and content type for the staging area, then
             // uploads the stream and returns the link the server reports.
             SyndicationOperationContext context = GetMediaResourceOperationContext(mediaStagingAreaUrl, mediaType, slug, service);
-            // Unlike the asynchronous variant, this returns the link without checking the context
-            // for success; the caller treats a null link as a failure.
-            return FeedSyncClient.UploadMediaResource(mediaStagingAreaUrl, mediaResource, context);
+            // Like the asynchronous variant, a failed operation is turned into an exception; the
+            // caller treats a null link as a failure.
+            SyndicationLink link = FeedSyncClient.UploadMediaResource(mediaStagingAreaUrl, mediaResource, context);
+            if (!context.WasOperationSuccessful)
+            {
+                throw ExceptionUtility.FormatException(context);
+            }
+
+            return link;
         }
 
         /// <summary>
@@ -788,7 +808,8 @@ namespace Microsoft.LiveFX.Client
         /// <param name="callback">The callback.</param>
         internal static void GetExternalMediaAsync(Uri externalmediaUrl, Action<Stream, Exception> callback)
         {
-            // Null and relative addresses throw synchronously, before any background work starts.
+            // Null, relative and non-HTTP(S) addresses throw synchronously, before any background
+            // work starts.
             if (externalmediaUrl == null)
             {
                 throw new ArgumentNullException("externalmediaUrl");
@@ -797,6 +818,12 @@ namespace Microsoft.LiveFX.Client
             if (!externalmediaUrl.IsAbsoluteUri)
             {
                 throw new ArgumentException("externalmediaUrl must be absolute");
+            }
+
+            if (String.Compare(externalmediaUrl.Scheme, Uri.UriSchemeHttp, StringComparison.OrdinalIgnoreCase) != 0 &&
+                String.Compare(externalmediaUrl.Scheme, Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase) != 0)
+            {
+                throw new ArgumentException("externalmediaUrl must be an HTTP url");
             }
 
             // The callback receives either the downloaded stream or the exception from the fetch.
@@ -1013,6 +1040,11 @@ namespace Microsoft.LiveFX.Client
 
             WebRequest headRequest = WebRequest.Create(Resource.EditMediaLink);
             headRequest.Method = "HEAD";
+            HttpWebRequest httpHeadRequest = headRequest as HttpWebRequest;
+            if (httpHeadRequest != null)
+            {
+                httpHeadRequest.AllowAutoRedirect = false;
+            }
 
             // Authorization is copied only when the context has one, so anonymous contexts send
             // the request without it.
