@@ -291,7 +291,7 @@ public sealed class DataEntryCollection : LiveItemCollection<DataEntry, DataEntr
         if (!String.IsNullOrEmpty(slug)) {
             String fileType = MeshContentType.GetFileType(mimeType);
 
-            if (!String.IsNullOrEmpty(fileType)) {
+            if (!String.IsNullOrEmpty(fileType) && !slug.EndsWith(fileType, StringComparison.OrdinalIgnoreCase)) {
                 slug += fileType;
             }
         }
