@@ -791,6 +791,11 @@ public class LiveItemCollection<TMeshItem, TResource>
                     // The handler is attached only when the subscription succeeds.
                     this.liveOperatingEnvironment.NotificationManager.NotificationDownloaded += this.OnNotificationAvailable;
                 }
+                else {
+                    lock (this.creatSubscriptionLock) {
+                        this.subscribed = false;
+                    }
+                }
             });
     }
 
@@ -802,11 +807,12 @@ public class LiveItemCollection<TMeshItem, TResource>
         foreach (NotificationResource notification in notifications) {
             if (notification.ResourceLink == this.feedUrl) {
                 // With no handlers, the loop stops without raising anything.
-                if (null == this.changeNotificationReceivedEvent) {
+                EventHandler handler = this.changeNotificationReceivedEvent;
+                if (null == handler) {
                     break;
                 }
                 // The sender is the collection and the event args are null.
-                this.changeNotificationReceivedEvent(this, null);
+                handler(this, null);
                 break;
             }
         }
