@@ -257,6 +257,8 @@ namespace Tests.Client
         {
             Assert.Equal("image/jpeg", MeshContentType.GetContentType(".JPG"));
             Assert.Equal("image/png", MeshContentType.GetContentType(MeshContentType.GetFileType("image/png")));
+            Assert.Equal("application/inf", MeshContentType.GetContentType(".inf"));
+            Assert.Equal(".xif", MeshContentType.GetFileType("image/vnd.xiff"));
             Assert.Equal("", MeshContentType.GetContentType(".nosuch"));
             Assert.Equal("", MeshContentType.GetFileType("application/x-nosuch"));
         }

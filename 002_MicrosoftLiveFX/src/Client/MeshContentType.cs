@@ -220,15 +220,15 @@ namespace Microsoft.LiveFX.Client
         mapping.Add(".igs" , "application/iges");
         mapping.Add(".ima" , "application/x-ima");
         mapping.Add(".imap" , "application/x-httpd-imap");
-        mapping.Add(".inf " , "application/inf");
+        mapping.Add(".inf" , "application/inf");
         mapping.Add(".ins" , "application/x-internett-signup");
-        mapping.Add(".ip " , "application/x-ip2");
+        mapping.Add(".ip" , "application/x-ip2");
         mapping.Add(".isu" , "video/x-isvideo");
         mapping.Add(".it" , "audio/it");
         mapping.Add(".iv" , "application/x-inventor");
         mapping.Add(".ivr" , "i-world/i-vrml");
         mapping.Add(".ivy" , "application/x-livescreen");
-        mapping.Add(".jam " , "audio/x-jam");
+        mapping.Add(".jam" , "audio/x-jam");
         mapping.Add(".jav" , "text/plain");
         mapping.Add(".java" , "text/plain");
         mapping.Add(".jcm" , "application/x-java-commerce");
@@ -516,7 +516,7 @@ namespace Microsoft.LiveFX.Client
         mapping.Add(".xbm" , "image/x-xbitmap");
         mapping.Add(".xdr" , "video/x-amt-demorun");
         mapping.Add(".xgz" , "xgl/drawing");
-        mapping.Add(".xif" , "image/vndmapping.xiff");
+        mapping.Add(".xif" , "image/vnd.xiff");
         // Twelve keys from .xl to .xlw share application/excel. Legacy Excel files therefore all
         // report the same type, whatever variant their extension names.
         mapping.Add(".xl" , "application/excel");
@@ -554,7 +554,7 @@ namespace Microsoft.LiveFX.Client
     /// Expects the extension with its leading dot, in the same form that Path.GetExtension returns.
     /// For example, ".DOCX" is lowercased to ".docx" and yields the Open XML word processing type.
     /// "docx" without the dot matches no key and yields String.Empty. A null argument throws
-    /// NullReferenceException from the ToLower call. An unknown or empty extension gives
+    /// NullReferenceException from the ToLowerInvariant call. An unknown or empty extension gives
     /// String.Empty rather than null or a generic binary type, so callers need to test for an empty
     /// result.
     /// </summary>
@@ -564,7 +564,7 @@ namespace Microsoft.LiveFX.Client
       // Lowercasing makes the lookup case-insensitive for the lowercase ASCII keys in the table,
       // for example ".PDF" becomes ".pdf" and returns "application/pdf". No whitespace is trimmed,
       // so ".pdf " with a trailing space misses and falls through to the empty result.
-      if (mapping.TryGetValue(extension.ToLower(), out contentType))
+      if (mapping.TryGetValue(extension.ToLowerInvariant(), out contentType))
       {
         return contentType;
       }
