@@ -205,7 +205,7 @@ namespace Microsoft.LiveFX.Client
             
             // Get the components we need out of the base url, ignoring query and fragment.
             string urlString = baseUrl.GetComponents(UriComponents.Scheme | UriComponents.UserInfo | UriComponents.Host |
-            UriComponents.Port | UriComponents.Path, UriFormat.Unescaped);
+            UriComponents.Port | UriComponents.Path, UriFormat.UriEscaped);
             
             // Now append the query to it as an unescaped string.
             return new Uri(AddTrailingSlash(urlString) + "?" + query);
