@@ -86,7 +86,7 @@ namespace Microsoft.LiveFX.Client
 
         private static void RemoveLink(Collection<SyndicationLink> links, string relType)
         {
-            for (int index = 0; index < links.Count; index++)
+            for (int index = links.Count - 1; index >= 0; index--)
             {
                 if (links[index].RelationshipType == relType)
                 {
