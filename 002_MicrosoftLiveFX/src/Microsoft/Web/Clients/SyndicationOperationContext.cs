@@ -60,7 +60,8 @@ namespace Microsoft.Web.Clients {
     /// </summary>
     private Type[] knownTypes;
     /// <summary>
-    /// Set by Dispose; once true, both Dispose and CreateWebRequest throw ObjectDisposedException.
+    /// Set by Dispose; once true, CreateWebRequest throws ObjectDisposedException and further
+    /// Dispose calls return without doing anything.
     /// </summary>
     private bool isDisposed;
 
@@ -298,10 +299,9 @@ namespace Microsoft.Web.Clients {
     /// </summary>
     /// <param name="disposing">Indicates if this method is running in sync with Dispose</param>
     protected void Dispose(bool disposing) {
-      // A second Dispose throws instead of returning quietly.
+      // A second Dispose returns quietly.
       if (this.isDisposed) {
-        throw new ObjectDisposedException(typeof(SynchronizationContext).Name,
-            "SyndicationOperationContext was previously disposed");
+        return;
       }
 
       // Dispose of any unmanaged resources for which we have ownership
@@ -1098,7 +1098,7 @@ namespace Microsoft.Web.Clients {
       }
 
       if (this.expect != null) {
-        request.Headers[HttpRequestHeader.Expect] = this.expect;
+        request.Expect = this.expect;
       }
 
       // DateTime.MinValue is the "not set" marker.
@@ -1177,11 +1177,11 @@ namespace Microsoft.Web.Clients {
       this.request.Method = method;
 
       // Converts the timeout to whole milliseconds for HttpWebRequest.Timeout. Example: 30 seconds
-      // becomes 30000. TimeSpan.MaxValue maps to Int32.MaxValue because its millisecond count
-      // cannot fit in an int, and zero or negative spans are skipped.
+      // becomes 30000. Spans whose millisecond count cannot fit in an int, such as
+      // TimeSpan.MaxValue, map to Int32.MaxValue, and zero or negative spans are skipped.
       TimeSpan timeout = this.DefaultTimeout;
       if (timeout.TotalMilliseconds > 0) {
-        if (this.DefaultTimeout == TimeSpan.MaxValue) {
+        if (this.DefaultTimeout == TimeSpan.MaxValue || timeout.TotalMilliseconds >= Int32.MaxValue) {
           this.request.Timeout = Int32.MaxValue;
         } else {
           this.request.Timeout = (int)this.DefaultTimeout.TotalMilliseconds;
