@@ -631,7 +631,7 @@ namespace Microsoft.LiveFX.ResourceModel {
 				} else if (this.mediaType.StartsWith("application/rss+xml", StringComparison.OrdinalIgnoreCase)) {
 					((DataEntryResource)item).SaveAsRss20(writer);
 				} else {
-					throw new ArgumentException("mediaType", string.Format("Only {0} or {1} are supported as media types.", "application/atom+xml", "application/rss+xml"));
+					throw new ArgumentException(string.Format("Only {0} or {1} are supported as media types.", "application/atom+xml", "application/rss+xml"), "mediaType");
 				}
 			}
 		}
