@@ -19,13 +19,16 @@ namespace Microsoft.LiveFX.ResourceModel {
 				try {
 					// Settings are created once and reused; CloseInput makes disposing the reader
 					// also close the error response stream.
-					if (readerSettings == null) {
-						readerSettings = new XmlReaderSettings();
-						readerSettings.IgnoreProcessingInstructions = true;
-						readerSettings.IgnoreComments = true;
-						readerSettings.CloseInput = true;
+					XmlReaderSettings settings = readerSettings;
+					if (settings == null) {
+						settings = new XmlReaderSettings();
+						settings.IgnoreProcessingInstructions = true;
+						settings.IgnoreComments = true;
+						settings.CloseInput = true;
+						System.Threading.Thread.MemoryBarrier();
+						readerSettings = settings;
 					}
-					using (XmlReader reader = XmlReader.Create(syndicationOperationContext.ErrorResponseStream, readerSettings)) {
+					using (XmlReader reader = XmlReader.Create(syndicationOperationContext.ErrorResponseStream, settings)) {
 						ErrorResource errorResource = new ErrorResource();
 						errorResource.LoadFromAtom10(reader);
 						return errorResource;
