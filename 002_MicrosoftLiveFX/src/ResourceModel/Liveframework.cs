@@ -1203,16 +1203,16 @@ namespace Microsoft.LiveFX.ResourceModel
         }
         
         /// <summary>
-        /// Takes a link whose rel matches LiveFX/NewsIcon, ignoring case. It writes the field
-        /// directly with GetAbsoluteUri(link), so the value does not pass through the
-        /// MakeBaseRelativeUrl step that the IconLink setter applies.
+        /// Takes a link whose rel matches LiveFX/NewsIcon, ignoring case. It sets IconLink with
+        /// GetAbsoluteUri(link), so the value passes through the MakeBaseRelativeUrl step that
+        /// the IconLink setter applies.
         /// </summary>
         protected override bool LoadSyndicationLink(System.ServiceModel.Syndication.SyndicationLink link)
         {
             if (((string.IsNullOrEmpty(link.RelationshipType) == false) 
                         && link.RelationshipType.Equals("LiveFX/NewsIcon", System.StringComparison.OrdinalIgnoreCase)))
             {
-                this.iconLink = this.GetAbsoluteUri(link);
+                this.IconLink = this.GetAbsoluteUri(link);
                 return true;
             }
             return base.LoadSyndicationLink(link);
