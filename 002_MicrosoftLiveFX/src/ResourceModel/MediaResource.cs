@@ -42,6 +42,7 @@ namespace Microsoft.LiveFX.ResourceModel
             this.localPath = source.localPath;
             this.conflictPath = source.conflictPath;
             this.isGhosted = source.isGhosted;
+            this.isUploaded = source.isUploaded;
             this.downloadInProgress = source.downloadInProgress;
         }
 
