@@ -213,7 +213,7 @@ namespace Microsoft.LiveFX.ResourceModel.Query
                 return baseUrl;
             }
 
-            string newUri = baseUrl.GetComponents(UriComponents.Scheme | UriComponents.UserInfo | UriComponents.Host | UriComponents.Port | UriComponents.Path, UriFormat.Unescaped);
+            string newUri = baseUrl.GetComponents(UriComponents.Scheme | UriComponents.UserInfo | UriComponents.Host | UriComponents.Port | UriComponents.Path, UriFormat.UriEscaped);
             newUri = QueryBuilder.AddTrailingSlash(newUri) + "?" + query;
             return new Uri(newUri);
         }
