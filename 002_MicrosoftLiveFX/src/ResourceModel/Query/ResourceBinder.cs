@@ -123,7 +123,7 @@ namespace Microsoft.LiveFX.ResourceModel.Query {
         }
 
         /// <summary>
-        /// Key lookup: when the Where lambda's body is a binary expression between a key property
+        /// Key lookup: when the Where lambda's body is an equality between a key property
         /// of the parameter and a constant, in either order, the call becomes a
         /// KeyPredicateExpression. For example, o =&gt; o.ID == 5 yields a key predicate holding
         /// the constant 5. Any other predicate becomes or extends the set's filter option, and the
@@ -138,7 +138,7 @@ namespace Microsoft.LiveFX.ResourceModel.Query {
             }
             // The indexed Where overload has no form in the address and is left unchanged.
             if (lambda != null && lambda.Parameters.Count != 1) return mce;
-            if (lambda != null && Rules[Rule.MatchBinaryExpression](lambda.Body)) {
+            if (lambda != null && Rules[Rule.MatchBinaryEquality](lambda.Body)) {
                 BinaryExpression be = (BinaryExpression)lambda.Body;
                 // The member must hang directly off the lambda parameter, so o => o.Owner.ID == 5
                 // is not turned into a key lookup.
@@ -179,7 +179,7 @@ namespace Microsoft.LiveFX.ResourceModel.Query {
         /// Classifies a one-parameter Select. An identity selector vanishes. Navigation to a
         /// collection property starts a new navigation set, and navigation to a single-valued
         /// property ends in a singleton node. Anything else is stored as the projection, with the
-        /// current set returned in place of the call. Lambdas with another parameter count, such as
+        /// call's source returned in place of the call. Lambdas with another parameter count, such as
         /// the indexed Select overload, leave the call unchanged.
         /// </summary>
         internal Expression AnalyzeProjection(MethodCallExpression mce) {
@@ -205,7 +205,7 @@ namespace Microsoft.LiveFX.ResourceModel.Query {
             }
             ValidationRules[ValidationRule.CanProject](this.projection);
             this.projection = lambda;
-            return currentResourceSet;
+            return mce.Arguments[0];
         }
 
         /// <summary>
