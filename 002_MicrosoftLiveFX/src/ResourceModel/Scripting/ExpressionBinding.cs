@@ -108,11 +108,11 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
                             unsupportedType = (string)nse.Data["UnsupportedType"];
                         }
 
-                        errors.Add(new ValidationError(this, string.Format("Type '{0}' is not supported in Source expression specified in binding for statement '{1}'.", unsupportedType, string.IsNullOrEmpty(Owner.Name) ? Owner.GetType().Name : Owner.Name)));
+                        localerrors.Add(new ValidationError(this, string.Format("Type '{0}' is not supported in Source expression specified in binding for statement '{1}'.", unsupportedType, string.IsNullOrEmpty(Owner.Name) ? Owner.GetType().Name : Owner.Name)));
                     }
                     catch
                     {
-                        errors.Add(new ValidationError(this, string.Format("Invalid expression specified for property '{0}'.", "SourceExpression")));
+                        localerrors.Add(new ValidationError(this, string.Format("Invalid expression specified for property '{0}'.", "SourceExpression")));
                     }
 
                     // Replaces the cache with the fresh result, or with null when deserialization
