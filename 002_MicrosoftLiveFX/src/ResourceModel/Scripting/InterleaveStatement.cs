@@ -176,15 +176,15 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
         }
 
         /// <summary>
-        /// Swaps each position with a randomly chosen position anywhere in the list; for three
-        /// branches, three swaps each pick an index from 0 to 2.
+        /// Swaps each position with a randomly chosen position at or after it in the list; for
+        /// three branches, the swaps pick an index from 0 to 2, then 1 to 2, then 2.
         /// </summary>
         private static void Shuffle(List<Statement> list)
         {
             Random rng = new Random();
             for (int i = 0; i < list.Count; i++)
             {
-                int j = rng.Next(list.Count);
+                int j = rng.Next(i, list.Count);
                 Statement temp = list[j];
                 list[j] = list[i];
                 list[i] = temp;
