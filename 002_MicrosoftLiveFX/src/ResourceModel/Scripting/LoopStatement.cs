@@ -127,6 +127,8 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
         {
             get
             {
+                if (this.iterations == null)
+                    return new List<Statement>().AsReadOnly();
                 return iterations.AsReadOnly();
             }
         }
@@ -164,7 +166,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
                 // Returns null once the index passes the end of the data: with two items and Count
                 // 3, the third iteration sees null. Before any run the index is 0, so the first
                 // item is returned.
-                if (this.iterationData == null || this.CurrentInteration >= this.iterationData.Length)
+                if (this.iterationData == null || this.CurrentInteration < 0 || this.CurrentInteration >= this.iterationData.Length)
                 {
                     return null;
                 }
