@@ -399,7 +399,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
                 }
                 else if ((validationOptions & BindingValidationOptions.NestedSourceProperty) != BindingValidationOptions.NestedSourceProperty && this.SourceProperty.Contains("."))
                 {
-                    localErrors.Add(new ValidationError(this, string.Format("Source property '{0}' specified in binding for statement '{1}' cannot point to nested members.", this.TargetProperty, !string.IsNullOrEmpty(this.Owner.Name) ? this.Owner.Name : this.Owner.GetType().Name)));
+                    localErrors.Add(new ValidationError(this, string.Format("Source property '{0}' specified in binding for statement '{1}' cannot point to nested members.", this.SourceProperty, !string.IsNullOrEmpty(this.Owner.Name) ? this.Owner.Name : this.Owner.GetType().Name)));
                 }
             }
 
@@ -414,7 +414,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
                 string errorMessage;
                 if (ResolvePropertyBinding(this.Source.GetType(), this.SourceProperty, out propertyType, out errorMessage) == null)
                 {
-                    localErrors.Add(new ValidationError(this, string.Format("Source property '{0}' specified in the binding for statement '{1}' is not supported by source statement '{2}.'", this.TargetProperty, !string.IsNullOrEmpty(this.Owner.Name) ? this.Owner.Name : this.Owner.GetType().Name, this.TargetName)));
+                    localErrors.Add(new ValidationError(this, string.Format("Source property '{0}' specified in the binding for statement '{1}' is not supported by source statement '{2}.'", this.SourceProperty, !string.IsNullOrEmpty(this.Owner.Name) ? this.Owner.Name : this.Owner.GetType().Name, this.SourceName)));
                 }
             }
 
