@@ -64,14 +64,15 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
         }
 
         /// <summary>
-        /// The sequence is enumerated twice, once by the base insert and once to notify, and
-        /// ItemAdded runs only after all items are in the list.
+        /// The sequence is enumerated once into a copy, which is used by the base insert and to
+        /// notify, and ItemAdded runs only after all items are in the list.
         /// </summary>
         public void InsertRange(int index, IEnumerable<T> collection)
         {
-            base.InsertRange(index, collection);
+            List<T> items = new List<T>(collection);
+            base.InsertRange(index, items);
 
-            foreach (T item in collection)
+            foreach (T item in items)
             {
                 if (this.listener != null)
                 {
@@ -133,7 +134,13 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
             }
             set
             {
+                T oldItem = this[index];
                 this[index] = value;
+                if (this.listener != null)
+                {
+                    this.listener.ItemRemoved(oldItem);
+                    this.listener.ItemAdded(value);
+                }
             }
         }
 
