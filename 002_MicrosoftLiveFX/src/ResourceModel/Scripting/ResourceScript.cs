@@ -871,13 +871,20 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
                             // copy Result on success, otherwise set Error.
                             if (httpctx.WasOperationSuccessful && responseStream != null)
                             {
-                                using (XmlReader xr = XmlReader.Create(responseStream))
+                                try
                                 {
-                                    ResourceScript script = ResourceScript.InternalLoadFromPlainOldXml(xr);
-                                    if (script != null)
+                                    using (XmlReader xr = XmlReader.Create(responseStream))
                                     {
-                                        base.Result = script.Result;
+                                        ResourceScript script = ResourceScript.InternalLoadFromPlainOldXml(xr);
+                                        if (script != null)
+                                        {
+                                            base.Result = script.Result;
+                                        }
                                     }
+                                }
+                                catch (Exception e)
+                                {
+                                    this.Error = e;
                                 }
                             }
                             else
