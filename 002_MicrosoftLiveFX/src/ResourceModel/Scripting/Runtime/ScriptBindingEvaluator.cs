@@ -146,8 +146,9 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime
         }
 
         /// <summary>
-        /// MemberInit and New create the object with its type's parameterless constructor through
-        /// Activator, and MemberInit then applies each member binding. Any other node is wrapped in
+        /// MemberInit and New create the object through Activator when there are no constructor
+        /// arguments, else through the constructor with the evaluated arguments, and MemberInit
+        /// then applies each member binding. Any other node is wrapped in
         /// a parameterless lambda, compiled and invoked.
         /// </summary>
         private static object EvaluateExpression(Expression expression)
@@ -158,7 +159,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime
                 case ExpressionType.MemberInit:
                     {
                         MemberInitExpression init = (MemberInitExpression)expression;
-                        ret = Activator.CreateInstance(init.NewExpression.Type);
+                        ret = EvaluateExpression(init.NewExpression);
                         foreach (MemberBinding binding in init.Bindings)
                         {
                             ApplyBinding(ret, binding);
@@ -169,7 +170,9 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime
                 case ExpressionType.New:
                     {
                         NewExpression newExpr = (NewExpression)expression;
-                        ret = Activator.CreateInstance(newExpr.Type);
+                        ret = newExpr.Arguments.Count == 0
+                            ? Activator.CreateInstance(newExpr.Type)
+                            : newExpr.Constructor.Invoke(newExpr.Arguments.Select(a => EvaluateExpression(a)).ToArray());
                     }
 
                     break;
@@ -241,7 +244,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime
             {
                 var args = new List<Expression>(elementInit.Arguments);
 
-                Delegate objectsCreatorDelegate = Expression.Lambda(Expression.NewArrayInit(typeof(object), args.ToArray())).Compile();
+                Delegate objectsCreatorDelegate = Expression.Lambda(Expression.NewArrayInit(typeof(object), args.Select(a => (Expression)Expression.Convert(a, typeof(object))).ToArray())).Compile();
                 var objects = (object[])objectsCreatorDelegate.DynamicInvoke();
 
                 elementInit.AddMethod.Invoke(target, objects);
