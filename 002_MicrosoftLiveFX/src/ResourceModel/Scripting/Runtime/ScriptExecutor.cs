@@ -488,6 +488,11 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime
                 lock (scheduler.schedulerLock)
                 {
                     scheduler.isRunning = false;
+                    if (!scheduler.shouldTerminate && scheduler.currentWorkItem != null)
+                    {
+                        scheduler.isRunning = true;
+                        scheduler.threadService.DoWork(onScheduledWorkCallback, scheduler);
+                    }
                 }
 
                 scheduler.statementExecutor.OnSchedulerIdle();
