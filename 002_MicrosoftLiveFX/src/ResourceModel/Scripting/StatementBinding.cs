@@ -248,17 +248,26 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
                 }
 
                 // For an indexed segment such as "Items[2]", the collection held by Items is read
-                // and the PropertyInfo switches to the "Item" indexer of its type; if that lookup
-                // throws, the catch leaves the collection property in place.
+                // and the PropertyInfo switches to the "Item" indexer of its type; if the collection
+                // is null or that lookup throws or finds nothing, the segment fails.
                 if (indexers != null)
                 {
                     resolvedObject = resolvedPropertyInfo.GetValue(resolvedObject, null);
+                    if (resolvedObject == null)
+                    {
+                        break;
+                    }
                     try
                     {
                         resolvedPropertyInfo = resolvedPropertyInfo.PropertyType.GetProperty("Item", BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy);
                     }
                     catch
                     {
+                        resolvedPropertyInfo = null;
+                    }
+                    if (resolvedPropertyInfo == null)
+                    {
+                        break;
                     }
                 }
 
@@ -331,6 +340,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
                     }
                     catch
                     {
+                        resolvedPropertyInfo = null;
                     }
                 }
 
