@@ -647,7 +647,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
                     // Failure path: the message combines the status with the recorded error's
                     // message, and the exception is thrown only when throwOnError is set.
                     HttpStatusCode status = webOperation != null && webOperation.OperationContext != null ? webOperation.OperationContext.StatusCode : HttpStatusCode.InternalServerError;
-                    string message = string.Format("Web operation failed with status {0}. {1}", status, this.Error.Message);
+                    string message = string.Format("Web operation failed with status {0}. {1}", status, this.Error != null ? this.Error.Message : string.Empty);
                     this.Trace(message, true);
                     if (this.throwOnError)
                     {
