@@ -148,7 +148,7 @@ namespace Microsoft.LiveFX.ResourceModel
             ExpansionInfo expansion;
             // A null dictionary means no collection had an expansion, since the dictionary is only
             // created when one is added.
-            if (expansions == null || !expansions.TryGetValue(meshLink, out expansion))
+            if (expansions == null || meshLink == null || !expansions.TryGetValue(meshLink, out expansion))
             {
                 return null;
             }
