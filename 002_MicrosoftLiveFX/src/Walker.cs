@@ -76,12 +76,13 @@ namespace Microsoft.LiveFX
                 T objectToProcess = objectsToProcess.Dequeue();
 
                 // Raise an event indicating this object needs to processed.
-                if (foundObject != null)
+                WalkerEventDelegate<T> handler = foundObject;
+                if (handler != null)
                 {
                     WalkerEventArgs<T> args = new WalkerEventArgs<T>(objectToProcess);
                     // All handlers share one args object, so whichever handler sets Action last
                     // decides.
-                    foundObject.Invoke(this, args);
+                    handler.Invoke(this, args);
                     
                     // Abort returns at once and drops everything still queued. Skip only moves on
                     // to the next queued object.
