@@ -105,8 +105,9 @@ public abstract class LiveItem<TResource> : LiveItem
 
     protected void PrepareAsyncUpdate(object userState) {
         this.AsyncManager.PrepareAsync<AsyncCompletedEventArgs>(this, (sender, e) => {
-            if (this.UpdateCompleted != null) {
-                this.UpdateCompleted(sender, e);
+            EventHandler<AsyncCompletedEventArgs> handler = this.UpdateCompleted;
+            if (handler != null) {
+                handler(sender, e);
             }
         }, userState);
     }
