@@ -26,7 +26,7 @@ namespace Tests.BelvaTo
         }
 
         [Fact]
-        public void L10_HandlerIsAdvisedReceivesItsEventsAndIsUnadvisedOnRemoval()
+        public void HandlerIsAdvisedReceivesItsEventsAndIsUnadvisedOnRemoval()
         {
             var source = new Source();
             var provider = new ApplicationEvents_10_EventProvider(source);
@@ -45,7 +45,7 @@ namespace Tests.BelvaTo
         }
 
         [Fact]
-        public void L10_EachHandlerHasItsOwnConnectionAndOnlyAnEqualOneIsRemoved()
+        public void EachHandlerHasItsOwnConnectionAndOnlyAnEqualOneIsRemoved()
         {
             var source = new Source();
             var provider = new ItemEvents_10_EventProvider(source);

@@ -98,7 +98,7 @@ namespace Tests.BelvaTo
         }
 
         [Fact]
-        public void B1_NoAffiliateIdOpensTermsAndStoresTheVendorsNewId()
+        public void NoAffiliateIdOpensTermsAndStoresTheVendorsNewId()
         {
             using (var boxes = new MessageBoxes("Yes"))
                 Open(affiliate: null);
@@ -110,7 +110,7 @@ namespace Tests.BelvaTo
         }
 
         [Fact]
-        public void B1_MissingOrRefusedIdsEndTheProgramWithoutAnId()
+        public void MissingOrRefusedIdsEndTheProgramWithoutAnId()
         {
             foreach (var c in new[] { new[] { null, "Yes", "Customer Number Not Found" }, new[] { "C5555", "Yes", "Invalid Customer Number" },
                 new[] { "C1099", "Yes", "Error Creating Affiliate Account" }, new[] { "C1042", "No", "Terms and Conditions" } })
@@ -124,7 +124,7 @@ namespace Tests.BelvaTo
         }
 
         [Fact]
-        public void B2_OutlookLoadsEveryEmail1Address()
+        public void OutlookLoadsEveryEmail1Address()
         {
             using (var boxes = new MessageBoxes())
             {
@@ -137,7 +137,7 @@ namespace Tests.BelvaTo
         }
 
         [Fact]
-        public void B3_ThunderbirdLoadsTheChosenProfilesAddressBooks()
+        public void ThunderbirdLoadsTheChosenProfilesAddressBooks()
         {
             string profiles = Path.Combine(dir, "AppData/Roaming/Thunderbird/Profiles");
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(profiles, "ab12.default")).FullName, "abook.mab"),
@@ -159,7 +159,7 @@ namespace Tests.BelvaTo
         }
 
         [Fact]
-        public void B4_GmailLoadsEveryAddressOfEveryPage()
+        public void GmailLoadsEveryAddressOfEveryPage()
         {
             using (var boxes = new MessageBoxes())
             {
@@ -175,7 +175,7 @@ namespace Tests.BelvaTo
         }
 
         [Fact]
-        public void B5_YahooLoadsTheAddressBookAndRetriesATimeOut()
+        public void YahooLoadsTheAddressBookAndRetriesATimeOut()
         {
             using (var boxes = new MessageBoxes("Yes"))
             {
@@ -189,7 +189,7 @@ namespace Tests.BelvaTo
         }
 
         [Fact]
-        public void B6_HotmailLoadsTheFirstAddressOfEachContact()
+        public void HotmailLoadsTheFirstAddressOfEachContact()
         {
             using (new MessageBoxes())
             {
@@ -200,7 +200,7 @@ namespace Tests.BelvaTo
         }
 
         [Fact]
-        public void B7_SelectionIsAddedByDoubleClickEnterAndButtonAndRemovedByDeleteOrDoubleClick()
+        public void SelectionIsAddedByDoubleClickEnterAndButtonAndRemovedByDeleteOrDoubleClick()
         {
             using (var boxes = new MessageBoxes())
             {
@@ -223,7 +223,7 @@ namespace Tests.BelvaTo
         }
 
         [Fact]
-        public void B7_DuplicatesAreSkippedWithOneMessageAndTheHundredFirstGivesTheLimit()
+        public void DuplicatesAreSkippedWithOneMessageAndTheHundredFirstGivesTheLimit()
         {
             using (var boxes = new MessageBoxes())
             {
@@ -245,7 +245,7 @@ namespace Tests.BelvaTo
         }
 
         [Fact]
-        public void B8_FinishingOpensTheSendPageWithTheIdAndEveryRecipientAndExits()
+        public void FinishingOpensTheSendPageWithTheIdAndEveryRecipientAndExits()
         {
             using (var boxes = new MessageBoxes())
             {
