@@ -429,22 +429,22 @@ namespace BelvaTo
 		
 		void TxtpasswordKeyPress(object sender, KeyPressEventArgs e)
 		{
-			// Character 13 is Enter; here it triggers the web load button.
-			if(e.KeyChar == (Char)13){
+			// Enter triggers the web load button.
+			if(e.KeyChar == (char)Keys.Enter){
 				btnloadwebcontacts.PerformClick();
 			}
 		}
 		
 		void TxtusernameKeyPress(object sender, KeyPressEventArgs e)
 		{
-			if(e.KeyChar == (Char)13){
+			if(e.KeyChar == (char)Keys.Enter){
 				this.txtpassword.Focus();
 			}
 		}
 		
 		void LboavailableKeyPress(object sender, KeyPressEventArgs e)
 		{
-			if(e.KeyChar == (Char)13){
+			if(e.KeyChar == (char)Keys.Enter){
 				lboavailable_MouseDoubleClick(null, null);
 			}
 		}
