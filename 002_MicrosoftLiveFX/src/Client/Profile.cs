@@ -126,7 +126,6 @@ namespace Microsoft.LiveFX.Client
         /// <param name="userState">An user supplied object to be passed to the GetThumbnailImageCompleted</param>
         public void GetThumbnailImageAsync(object userState)
         {
-            SyndicationResourceCallback<Stream> thumbnailImageCompleteCallback = null;
             // Prepared before any branch, so every path below, including the case with no image,
             // can finish through CompleteAsyncGetThumbnailImage.
             this.PrepareAsyncGetThumbnailImage(userState);
@@ -139,13 +138,12 @@ namespace Microsoft.LiveFX.Client
                 {
                     Uri uri = new Uri(this.Resource.BaseUri, profileInfo.ThumbnailImageLink);
                     var context = this.LiveOperatingEnvironment.CreateSyndicationOperationContext(false);
-                    // The callback is created inline on its first and only use. An unsuccessful
-                    // context becomes an error completion; otherwise the stream is passed on with
-                    // no error.
+                    // An unsuccessful context becomes an error completion; otherwise the stream is
+                    // passed on with no error.
                     AtomPubClient.ReadMediaResourceAsync(
                         uri,
                         context,
-                        thumbnailImageCompleteCallback ?? (thumbnailImageCompleteCallback = (s, c) =>
+                        (s, c) =>
                         {
                             if (!c.WasOperationSuccessful)
                             { 
@@ -155,7 +153,7 @@ namespace Microsoft.LiveFX.Client
                             }
 
                             this.CompleteAsyncGetThumbnailImage(s, null);
-                        }));
+                        });
                     // Returns at once; completion comes later from the callback.
                     return;
                 }

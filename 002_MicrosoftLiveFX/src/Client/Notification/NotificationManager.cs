@@ -26,11 +26,11 @@ namespace Microsoft.LiveFX.Client.Notification {
     internal sealed class NotificationManager : IDisposable {
         private NotificationQueueResource notificationQueue;
         /// <summary>
-        /// creatingNotificaitionQueue is set while an asynchronous queue creation is pending.
+        /// creatingNotificationQueue is set while an asynchronous queue creation is pending.
         /// readingNotification stops a timer tick from starting a poll while the previous poll is
         /// still waiting for its acknowledgement.
         /// </summary>
-        private bool creatingNotificaitionQueue, readingNotification;
+        private bool creatingNotificationQueue, readingNotification;
         /// <summary>
         /// Cache of the server's latest copy of each subscription, keyed by the watched resource
         /// link. Renewal and queue-loss recovery work from this map.
@@ -186,15 +186,15 @@ namespace Microsoft.LiveFX.Client.Notification {
 				syncObj.ReleaseReaderLock();
 			}
 
-			bool notificationQueueNotCreated = false, createNotificationQueueInProgress = false;
+			bool notificationQueueExistsOrPending = false, createNotificationQueueInProgress = false;
 			syncObj.AcquireReaderLock(Timeout.Infinite);
 			// The flag is true when the queue exists or is being created. Only when both are false
 			// does this call create the queue itself.
-			notificationQueueNotCreated = (notificationQueue != null || creatingNotificaitionQueue);
-			createNotificationQueueInProgress = (notificationQueue == null && creatingNotificaitionQueue);
+			notificationQueueExistsOrPending = (notificationQueue != null || creatingNotificationQueue);
+			createNotificationQueueInProgress = (notificationQueue == null && creatingNotificationQueue);
 			syncObj.ReleaseReaderLock();
 
-			if (!notificationQueueNotCreated) {
+			if (!notificationQueueExistsOrPending) {
 				// Creates the queue synchronously. If the server returns nothing,
 				// notificationQueue stays null and the method returns null.
 				CreateNotificationQueue(new NotificationQueueResource());
@@ -216,7 +216,6 @@ namespace Microsoft.LiveFX.Client.Notification {
 		}
 
 	    public void CreateSubscriptionAsync(Uri resourceLink, SubscriptionResource subscription, Action<SubscriptionResource, SyndicationOperationContext> callback) {
-			Action<SyndicationOperationContext> createQueueCallback = null;
 			if (disposed) {
 				throw new ObjectDisposedException("NotificationManager already disposed.");
 			}
@@ -227,7 +226,7 @@ namespace Microsoft.LiveFX.Client.Notification {
 				throw new ArgumentNullException("subscription");
 			}
 
-			bool notificationQueueNotCreated = false, createNotificationQueueInProgress = false;
+			bool notificationQueueExistsOrPending = false, createNotificationQueueInProgress = false;
 			SubscriptionResource existingSubscription = null;
 
 			try {
@@ -241,55 +240,53 @@ namespace Microsoft.LiveFX.Client.Notification {
 					return;
 				}
 
-				notificationQueueNotCreated = (notificationQueue != null || creatingNotificaitionQueue);
-				createNotificationQueueInProgress = (notificationQueue == null && creatingNotificaitionQueue);
+				notificationQueueExistsOrPending = (notificationQueue != null || creatingNotificationQueue);
+				createNotificationQueueInProgress = (notificationQueue == null && creatingNotificationQueue);
 			} finally {
 				syncObj.ReleaseReaderLock();
 			}
 
-			if (!notificationQueueNotCreated) {
+			if (!notificationQueueExistsOrPending) {
 				// create notificatoin queue first.
 
 				syncObj.AcquireWriterLock(Timeout.Infinite);
 				// Setting this flag under the writer lock makes concurrent callers take the
 				// pending branch below instead of creating a second queue.
-				creatingNotificaitionQueue = true;
+				creatingNotificationQueue = true;
 				syncObj.ReleaseWriterLock();
 
 				NotificationQueueResource queue = new NotificationQueueResource();
-				if (createQueueCallback == null) {
-					createQueueCallback = delegate(SyndicationOperationContext responseContext) {
-						if (responseContext.WasOperationSuccessful) {
-							// notification created. required to be again syncronized to access notificationqueue resource.
-							subscription.NotificationQueueLink = notificationQueue.SelfLink;
-							// The caller's own subscription is sent first, before the parked ones
-							// are drained.
-							CreateOrUpdateSubscriptionAsync(resourceLink, subscription, true, callback);
+				Action<SyndicationOperationContext> createQueueCallback = delegate(SyndicationOperationContext responseContext) {
+					if (responseContext.WasOperationSuccessful) {
+						// notification created. required to be again syncronized to access notificationqueue resource.
+						subscription.NotificationQueueLink = notificationQueue.SelfLink;
+						// The caller's own subscription is sent first, before the parked ones
+						// are drained.
+						CreateOrUpdateSubscriptionAsync(resourceLink, subscription, true, callback);
 
-							try {
-								syncObj.AcquireWriterLock(Timeout.Infinite);
-								// Drains every request parked while creation was pending. Each one
-								// is re-pointed at the new queue and sent with its own callback,
-								// and the map is then cleared under the same writer lock.
-								if (subscriptionsToCreate != null && subscriptionsToCreate.Count > 0) {
-									foreach (Uri resourceLink1 in subscriptionsToCreate.Keys) {
-										SubscriptionToCreate subscToCreate = subscriptionsToCreate[resourceLink1];
-										subscToCreate.subscription.NotificationQueueLink = notificationQueue.SelfLink;
-										CreateOrUpdateSubscriptionAsync(resourceLink1, subscToCreate.subscription, true, subscToCreate.callback);
-									}
+						try {
+							syncObj.AcquireWriterLock(Timeout.Infinite);
+							// Drains every request parked while creation was pending. Each one
+							// is re-pointed at the new queue and sent with its own callback,
+							// and the map is then cleared under the same writer lock.
+							if (subscriptionsToCreate != null && subscriptionsToCreate.Count > 0) {
+								foreach (Uri pendingLink in subscriptionsToCreate.Keys) {
+									SubscriptionToCreate pending = subscriptionsToCreate[pendingLink];
+									pending.subscription.NotificationQueueLink = notificationQueue.SelfLink;
+									CreateOrUpdateSubscriptionAsync(pendingLink, pending.subscription, true, pending.callback);
 								}
-								if (subscriptionsToCreate != null) {
-									subscriptionsToCreate.Clear();
-								}
-							} finally {
-								syncObj.ReleaseWriterLock();
 							}
-						} else {
-							// error creating notification queue.
-							callback(null, responseContext);
+							if (subscriptionsToCreate != null) {
+								subscriptionsToCreate.Clear();
+							}
+						} finally {
+							syncObj.ReleaseWriterLock();
 						}
-					};
-				}
+					} else {
+						// error creating notification queue.
+						callback(null, responseContext);
+					}
+				};
 				CreateNotificationQueueAsync(queue, createQueueCallback);
 				return;
 			} else if (createNotificationQueueInProgress) {
@@ -413,7 +410,7 @@ namespace Microsoft.LiveFX.Client.Notification {
 						syncObj.AcquireWriterLock(Timeout.Infinite);
 						notificationQueue = new NotificationQueueResource(result);
 					} finally {
-						creatingNotificaitionQueue = false;
+						creatingNotificationQueue = false;
 						createNotificationQueueCompleteEvent.Set();
 						syncObj.ReleaseWriterLock();
 					}
