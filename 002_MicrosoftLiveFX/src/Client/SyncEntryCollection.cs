@@ -149,24 +149,24 @@ namespace Microsoft.LiveFX.Client
                 return;
             }
 
-            FeedSyncClient.SynchronizeFeedAsync(this.SelfLink, syncFeed, context, (response, contextT) =>
+            FeedSyncClient.SynchronizeFeedAsync(this.SelfLink, syncFeed, context, (response, responseContext) =>
             {
                 Exception exception = null;
                 try
                 {
-                    if (contextT.WasOperationSuccessful)
+                    if (responseContext.WasOperationSuccessful)
                     {
                         this.Reload(response, context);
                         this.OnMeshItemCollectionChanged(this, context, LiveItemCollectionChangeType.Synchronized);
                     }
                     else
                     {
-                        exception = ExceptionUtility.FormatException(contextT);
+                        exception = ExceptionUtility.FormatException(responseContext);
                     }
                 }
-                catch (Exception exceptionT)
+                catch (Exception caught)
                 {
-                    exception = exceptionT;
+                    exception = caught;
                 }
                 finally
                 {
@@ -295,9 +295,9 @@ namespace Microsoft.LiveFX.Client
                         {
                             this.OnAddAsync(mediaResource, externalmediaUrl.ToString(), mimeType, true);
                         }
-                        catch (Exception exceptione)
+                        catch (Exception caught)
                         {
-                            exception = exceptione;
+                            exception = caught;
                         }
                     }
 
@@ -355,9 +355,9 @@ namespace Microsoft.LiveFX.Client
                         this.Add(ref entry);
                     }
                 }
-                catch (Exception exceptione)
+                catch (Exception caught)
                 {
-                    exception = exceptione;
+                    exception = caught;
                 }
                 finally
                 {

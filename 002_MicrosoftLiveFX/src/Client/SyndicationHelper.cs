@@ -131,11 +131,11 @@ namespace Microsoft.LiveFX.Client
 
             // Only the first link with the same relationship type is replaced; if none exists the
             // link is appended.
-            for (int linkIdxT = links.Count, linkIdxTT=0; linkIdxTT < linkIdxT;linkIdxTT++) 
+            for (int linkCount = links.Count, linkIndex = 0; linkIndex < linkCount; linkIndex++)
             {
-                if (links[linkIdxTT].RelationshipType == link.RelationshipType)
+                if (links[linkIndex].RelationshipType == link.RelationshipType)
                 {
-                    links[linkIdxTT] = link;
+                    links[linkIndex] = link;
                     updated = true;
                     break;
                 }
@@ -247,7 +247,7 @@ namespace Microsoft.LiveFX.Client
         internal static void UpdateCategory(Collection<SyndicationCategory> categories, SyndicationCategory category)
         {
             bool updated = false;
-            for (int categoryCountT = categories.Count, categoryIdx = 0; categoryIdx < categoryCountT; categoryIdx++)
+            for (int categoryCount = categories.Count, categoryIdx = 0; categoryIdx < categoryCount; categoryIdx++)
             {
                 // Replaces the first category whose scheme matches, ignoring case, or appends when
                 // none does.
@@ -283,13 +283,13 @@ namespace Microsoft.LiveFX.Client
             string strBase;
             if (link.AttributeExtensions.TryGetValue(LiveConstants.XmlConstants.XmlBase, out strBase) && !string.IsNullOrEmpty(strBase))
             {
-                Uri baseUriT = new System.Uri(strBase);
-                if (!baseUriT.IsAbsoluteUri)
+                Uri linkBaseUri = new System.Uri(strBase);
+                if (!linkBaseUri.IsAbsoluteUri)
                 {
                     throw new ArgumentException("link");
                 }
 
-                return new Uri(baseUriT, link.Uri);
+                return new Uri(linkBaseUri, link.Uri);
             }
 
             if (baseUri == null || !baseUri.IsAbsoluteUri)
@@ -321,8 +321,8 @@ namespace Microsoft.LiveFX.Client
             // TryGetValue, and the caller's base is ignored.
             if (link.AttributeExtensions.TryGetValue(LiveConstants.XmlConstants.XmlBase, out strBase) && !string.IsNullOrEmpty(strBase))
             {
-                Uri baseUriT = new System.Uri(strBase);
-                if (!baseUriT.IsAbsoluteUri)
+                Uri linkBaseUri = new System.Uri(strBase);
+                if (!linkBaseUri.IsAbsoluteUri)
                 {
                     throw new ArgumentException("link");
                 }
