@@ -269,8 +269,7 @@ public sealed class DataEntryCollection : LiveItemCollection<DataEntry, DataEntr
     private DataEntry AddResponseEntry(SyndicationItem responseItem, SyndicationOperationContext context) {
         // Delegates to the base Add(SyndicationItem, context), which throws on a null response
         // item.
-        DataEntry entry = base.Add(responseItem, context);
-        return entry;
+        return base.Add(responseItem, context);
     }
 
     private static String GetSlugHeaderFromUrl(Uri uri, String mimeType) {

@@ -166,7 +166,7 @@ namespace Microsoft.LiveFX.Client
                 }
                 else
                 {
-                    updatedExpand = updatedExpand + ",".ToString(CultureInfo.InvariantCulture) + expand;
+                    updatedExpand = updatedExpand + ExpandQueryValueSeparator + expand;
                 }
 
                 this["$expand"] = updatedExpand;
