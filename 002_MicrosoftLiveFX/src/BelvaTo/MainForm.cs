@@ -150,7 +150,7 @@ namespace BelvaTo
 						// response: the list is emptied and the user may retry. A retry reruns
 						// this handler with the same username and password, and the count message
 						// is skipped for this call.
-						if(list[i].Email.ToString().Contains("select-multiple")){
+						if(list[i].Email.Contains("select-multiple")){
 							//Yahoo timed out. Prompt to try again.
 							this.lboavailable.Items.Clear();
 							DialogResult dialogResult = MessageBox.Show("Yahoo has timed out connecting, would you like to try again?", "Problem Connecting", MessageBoxButtons.YesNo, MessageBoxIcon.Error);
@@ -170,11 +170,11 @@ namespace BelvaTo
 				
 				Microsoft.LiveFX.Client.LiveOperatingEnvironment env = new Microsoft.LiveFX.Client.LiveOperatingEnvironment();
 
-      			string AppDomain = ConfigurationManager.AppSettings["ServiceUrl"] ?? "https://user-ctp.windows.net/";
+      			string serviceUrl = ConfigurationManager.AppSettings["ServiceUrl"] ?? "https://user-ctp.windows.net/";
       			
-      			string token = Microsoft.LiveFX.ResourceModel.WindowsLiveIdentityExtension.GetWindowsLiveAuthenticationToken(new NetworkCredential(txtusername.Text, txtpassword.Text, AppDomain));
+      			string token = Microsoft.LiveFX.ResourceModel.WindowsLiveIdentityExtension.GetWindowsLiveAuthenticationToken(new NetworkCredential(txtusername.Text, txtpassword.Text, serviceUrl));
 
-      			Uri scope = new Uri(AppDomain);
+      			Uri scope = new Uri(serviceUrl);
      			
       			Microsoft.LiveFX.Client.LiveItemAccessOptions options = new Microsoft.LiveFX.Client.LiveItemAccessOptions(true);
  				env.Connect(token, Microsoft.LiveFX.ResourceModel.AuthenticationTokenType.UserToken, scope, options );
@@ -494,12 +494,12 @@ namespace BelvaTo
 						    app = new Microsoft.Office.Interop.Outlook.Application();
 						    Microsoft.Office.Interop.Outlook._Application _app = app;
 						    Microsoft.Office.Interop.Outlook.NameSpace ns = null;
-						    Microsoft.Office.Interop.Outlook.MAPIFolder tasks = null;
+						    Microsoft.Office.Interop.Outlook.MAPIFolder contactsFolder = null;
 						    
 						    ns = _app.GetNamespace("MAPI");
-						    tasks = ns.GetDefaultFolder(
+						    contactsFolder = ns.GetDefaultFolder(
 						            Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderContacts);
-						    contacts = tasks.Items;
+						    contacts = contactsFolder.Items;
 					} catch (Exception) {
 						MessageBox.Show("Please assure Outlook is installed on your system.", "Error Connecting To Outlook", MessageBoxButtons.OK, MessageBoxIcon.Error);
 						return;
@@ -659,10 +659,10 @@ namespace BelvaTo
 					// The folder browser starts at the drives view. If it is cancelled, path keeps
 					// the missing default, thunderbirdprofilesdir stays "", and GetDirectories
 					// throws into the catch, leaving the combo empty.
-					Shell32.Folder2  testfolder = (Shell32.Folder2 )shClass.BrowseForFolder(this.Handle.ToInt32(), "Select \"Profiles\" Folder...", 0, Shell32.ShellSpecialFolderConstants.ssfDRIVES);
+					Shell32.Folder2  profilesFolder = (Shell32.Folder2 )shClass.BrowseForFolder(this.Handle.ToInt32(), "Select \"Profiles\" Folder...", 0, Shell32.ShellSpecialFolderConstants.ssfDRIVES);
 					
-					if (testfolder != null) {
-						path = testfolder.Self.Path;
+					if (profilesFolder != null) {
+						path = profilesFolder.Self.Path;
 					}
 				}
 				if(foundit){
@@ -673,11 +673,11 @@ namespace BelvaTo
 					foreach(String profiledir in System.IO.Directory.GetDirectories(thunderbirdprofilesdir)){
 						// The profile name is the folder's own name (after the last path separator);
 						// an empty name is shown as "Default".
-						string test = Path.GetFileName(profiledir);
-						if(test == ""){
-							test = "Default";
+						string profileName = Path.GetFileName(profiledir);
+						if(profileName == ""){
+							profileName = "Default";
 						}
-						this.cboprofile.Items.Add(test);
+						this.cboprofile.Items.Add(profileName);
 					}
 					// Throws when no subfolder was found; the catch leaves the combo empty.
 					this.cboprofile.SelectedIndex = 0;
