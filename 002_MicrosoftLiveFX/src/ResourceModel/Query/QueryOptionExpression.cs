@@ -18,7 +18,7 @@ namespace Microsoft.LiveFX.ResourceModel.Query
 	{
 		private LambdaExpression predicate;
 
-		internal FilterQueryOptionExpression(Type type, LambdaExpression predicate) : base((System.Linq.Expressions.ExpressionType)10007, type)
+		internal FilterQueryOptionExpression(Type type, LambdaExpression predicate) : base((System.Linq.Expressions.ExpressionType)ResourceExpressionType.FilterQueryOption, type)
 		{
 			this.predicate = predicate;
 		}

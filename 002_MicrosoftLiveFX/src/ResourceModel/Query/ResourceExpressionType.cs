@@ -1,7 +1,6 @@
 /*
  * Node types of the resource model's own expression nodes, numbered above every ExpressionType so
- * they are stored in and read back from an Expression's NodeType by casting. The filter option
- * is built with its fixed number, 10007.
+ * they are stored in and read back from an Expression's NodeType by casting.
  */
 namespace Microsoft.LiveFX.ResourceModel.Query
 {

@@ -23,7 +23,7 @@ namespace Microsoft.LiveFX.ResourceModel.Query
         {
             // Capacity is exactly the output length: two prefix characters plus two digits per
             // byte. An empty array gives just the prefix.
-            StringBuilder stringBuilder = new StringBuilder(2 + (byteArray.Length * 2));
+            StringBuilder stringBuilder = new StringBuilder(XmlHexEncodePrefix.Length + (byteArray.Length * 2));
 
             stringBuilder.Append(XmlHexEncodePrefix);
             for (int i = 0; i < byteArray.Length; i++)

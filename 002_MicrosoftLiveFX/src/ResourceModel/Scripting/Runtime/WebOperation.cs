@@ -246,7 +246,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime
                         errorMessage = this.OperationContext.StatusDescription;
                     }
 
-                    webOperationStatement.Error = new ErrorResource(601, errorMessage);
+                    webOperationStatement.Error = new ErrorResource(ResourceScript.WebOperationExecutionFailedError, errorMessage);
                 }
 
                 // Copies into a fresh case-insensitive dictionary; ResponseHeaders is left
