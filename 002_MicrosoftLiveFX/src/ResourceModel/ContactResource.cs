@@ -798,10 +798,10 @@ namespace Microsoft.LiveFX.ResourceModel
                     string idValue = scheme.Substring(schemeBase.Length);
                     if (idValue.Length > 0)
                     {
-                        short id8;
-                        if (short.TryParse(idValue, out id8))
+                        short categoryId;
+                        if (short.TryParse(idValue, out categoryId))
                         {
-                            return id8;
+                            return categoryId;
                         }
                     }
                     else

@@ -239,7 +239,7 @@ namespace Microsoft.LiveFX.ResourceModel {
 
 		#endregion
 
-		#region Not Directly Menace User (internal members)
+		#region Not Directly Mesh User (internal members)
 
 		/// <summary>
 		/// Determines whether the given syndication element extension is the FeedSync extension
@@ -304,7 +304,7 @@ namespace Microsoft.LiveFX.ResourceModel {
 			// caller then gets no content.
 			return null;
 		}
-		#endregion Not Directly Menace User (internal members)
+		#endregion Not Directly Mesh User (internal members)
 
 		#region Resource Members
 

@@ -241,19 +241,19 @@ namespace Microsoft.LiveFX.ResourceModel {
             }
             this.underlyingDocument = document;
             this.baseUri = document.BaseUri;
-            Workspace plan = document.Workspaces[0];
+            Workspace workspace = document.Workspaces[0];
             // The first extension of the first workspace must deserialize as a ProvisionedUser. A
             // null result is treated as an invalid document.
             DataContractSerializer extensionDeserializer = ResourceSerializerProvider.GetDefaultSerializer(typeof(ProvisionedUser));
-            this.user = ((ProvisionedUser)(ReadFromExtension(plan.ElementExtensions[0], extensionDeserializer)));
+            this.user = ((ProvisionedUser)(ReadFromExtension(workspace.ElementExtensions[0], extensionDeserializer)));
             if (this.user == null) {
                 throw new ArgumentException("invalid service document");
             }
-            this.Name = plan.Title.Text;
+            this.Name = workspace.Title.Text;
             // Only a collection whose title is exactly "MeshObjects" (case-sensitive) is used. Its
             // link is stored relative to the document base, and the expansion cached for it is
             // stored under that same relative URL.
-            foreach (Microsoft.Web.AtomPub.ResourceCollection collection in plan.Collections) {
+            foreach (Microsoft.Web.AtomPub.ResourceCollection collection in workspace.Collections) {
                 string entryName = collection.Title.Text.ToString();
                 if ((entryName != null) 
                             && (entryName == "MeshObjects")) {
@@ -347,8 +347,8 @@ namespace Microsoft.LiveFX.ResourceModel {
             if (mediaType.StartsWith("application/json", StringComparison.InvariantCultureIgnoreCase)) {
                 // Only ExpansionBuffer is parsed; the Expansion object field is not read here. The
                 // text is encoded as UTF-8 for the JSON serializer.
-                using (System.IO.MemoryStream jsonReader = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(expansion.ExpansionBuffer))) {
-                    result = LoadFromJson(jsonReader, knownTypes);
+                using (System.IO.MemoryStream jsonStream = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(expansion.ExpansionBuffer))) {
+                    result = LoadFromJson(jsonStream, knownTypes);
                 }
             }
             else {

@@ -183,11 +183,11 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
                         }
                         else
                         {
-                            Type propertyType;
-                            string errorMessage;
+                            Type unresolvedPropertyOwner;
+                            string unresolvedPropertyName;
                             // Resolves the sub-property against the parameter's Type. Only a null
                             // result counts as failure; the out values are ignored.
-                            PropertyInfo propertyInfo = ResolvePropertyBinding(this.Parameter.Type, this.ParameterSubProperty, out propertyType, out errorMessage);
+                            PropertyInfo propertyInfo = ResolvePropertyBinding(this.Parameter.Type, this.ParameterSubProperty, out unresolvedPropertyOwner, out unresolvedPropertyName);
                             if (propertyInfo == null)
                             {
                                 localErrors.Add(new ValidationError(this, string.Format("Source parameter '{0}' specified in binding for statement '{1}' does not contain property '{2}'.", this.Parameter.Name, !string.IsNullOrEmpty(this.Owner.Name) ? this.Owner.Name : this.Owner.GetType().Name, this.ParameterSubProperty)));
@@ -202,13 +202,13 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
 
                         if (sourceType != null)
                         {
-                            Type propertyType;
-                            string errorMessage;
+                            Type unresolvedPropertyOwner;
+                            string unresolvedPropertyName;
                             // Resolves TargetProperty on the runtime type of Target. The check
                             // passes when the target property's type equals the source type or is
                             // a base or interface of it: an object target accepts a string source,
                             // but a string target rejects an object source.
-                            PropertyInfo targetPropertyInfo = ResolvePropertyBinding(this.Target.GetType(), this.TargetProperty, out propertyType, out errorMessage);
+                            PropertyInfo targetPropertyInfo = ResolvePropertyBinding(this.Target.GetType(), this.TargetProperty, out unresolvedPropertyOwner, out unresolvedPropertyName);
                             if (targetPropertyInfo == null || !targetPropertyInfo.PropertyType.IsAssignableFrom(sourceType))
                             {
                                 localErrors.Add(new ValidationError(this, string.Format("Source parameter '{0}' specified in binding for statement '{1}' can not be bound to target property '{2}' as the types do not match.", this.Parameter.Name, !string.IsNullOrEmpty(this.Owner.Name) ? this.Owner.Name : this.Owner.GetType().Name, this.TargetProperty)));
@@ -410,9 +410,9 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
                 (validationOptions & BindingValidationOptions.SourceProperty) == BindingValidationOptions.SourceProperty && !string.IsNullOrEmpty(this.SourceProperty))
             {
                 // Make sure the source property is supported by the source statement
-                Type propertyType;
-                string errorMessage;
-                if (ResolvePropertyBinding(this.Source.GetType(), this.SourceProperty, out propertyType, out errorMessage) == null)
+                Type unresolvedPropertyOwner;
+                string unresolvedPropertyName;
+                if (ResolvePropertyBinding(this.Source.GetType(), this.SourceProperty, out unresolvedPropertyOwner, out unresolvedPropertyName) == null)
                 {
                     localErrors.Add(new ValidationError(this, string.Format("Source property '{0}' specified in the binding for statement '{1}' is not supported by source statement '{2}.'", this.SourceProperty, !string.IsNullOrEmpty(this.Owner.Name) ? this.Owner.Name : this.Owner.GetType().Name, this.SourceName)));
                 }
@@ -426,10 +426,10 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
             {
                 // Both properties are resolved on the runtime types of Source and Target; the out
                 // values are overwritten and unused.
-                Type propertyType;
-                string errorMessage;
-                PropertyInfo sourcePropertyInfo = ResolvePropertyBinding(this.Source.GetType(), this.SourceProperty, out propertyType, out errorMessage);
-                PropertyInfo targetPropertyInfo = ResolvePropertyBinding(this.Target.GetType(), this.TargetProperty, out propertyType, out errorMessage);
+                Type unresolvedPropertyOwner;
+                string unresolvedPropertyName;
+                PropertyInfo sourcePropertyInfo = ResolvePropertyBinding(this.Source.GetType(), this.SourceProperty, out unresolvedPropertyOwner, out unresolvedPropertyName);
+                PropertyInfo targetPropertyInfo = ResolvePropertyBinding(this.Target.GetType(), this.TargetProperty, out unresolvedPropertyOwner, out unresolvedPropertyName);
                 // Compatible when the target property type is assignable from the source property
                 // type, or else from SourceType. Example: with a string target and a Uri source, a
                 // null SourceType gives an error, while SourceType typeof(string) passes because

@@ -1066,9 +1066,9 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting
 
             // Disposing the XmlWriter flushes the document into the stream without closing the
             // stream.
-            using (XmlWriter rdfWriter = XmlWriter.Create(stream))
+            using (XmlWriter writer = XmlWriter.Create(stream))
             {
-                this.SaveAsPlainOldXml(rdfWriter);
+                this.SaveAsPlainOldXml(writer);
             }
         }
 
