@@ -83,7 +83,7 @@ namespace Microsoft.LiveFX.ResourceModel {
 		[DataMember(EmitDefaultValue=false, Name="Message")]
 		public string Message {
 			get {
-				return this.IsContentNull ? null : (string)this.Content.Message;
+				return this.IsContentNull ? null : this.Content.Message;
 			}
 
 			internal set {

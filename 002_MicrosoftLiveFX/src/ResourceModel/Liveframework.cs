@@ -606,8 +606,7 @@ namespace Microsoft.LiveFX.ResourceModel
         /// </summary>
         public static Microsoft.LiveFX.ResourceModel.MeshResource FromServiceDocument(Microsoft.Web.AtomPub.ServiceDocument document)
         {
-            Microsoft.LiveFX.ResourceModel.MeshResource meshResource = new Microsoft.LiveFX.ResourceModel.MeshResource(document);
-            return meshResource;
+            return new Microsoft.LiveFX.ResourceModel.MeshResource(document);
         }
         
         /// <summary>

@@ -142,15 +142,12 @@ namespace Microsoft.LiveFX.ResourceModel.Description
             // The template is parsed as a relative URI, so an absolute or malformed template
             // throws here; the link's media type is the first entry in the list, with no title and
             // a length of 0.
-            SyndicationLink link =
-              new SyndicationLink(
+            return new SyndicationLink(
                 new Uri(this.template, UriKind.Relative),
                 this.relType,
                 null,
                 this.mediaTypes[0],
                 0);
-
-            return link;
         }
         #endregion
     }

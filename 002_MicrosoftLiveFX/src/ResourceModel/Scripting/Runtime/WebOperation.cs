@@ -12,7 +12,6 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime
     using System;
     using System.Collections.Generic;
 
-    using System.Collections.Specialized;
     using System.IO;
     using System.Net;
     using System.ServiceModel.Syndication;
@@ -286,7 +285,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime
                 {
                     if (!BlockedRequestHeaders.ContainsKey(key))
                     {
-                        ((NameValueCollection)this.OperationContext.RequestHeaders)[key] = webOperationStatement.RequestHeaders[key];
+                        this.OperationContext.RequestHeaders[key] = webOperationStatement.RequestHeaders[key];
                     }
                 }
             }
