@@ -566,7 +566,7 @@ namespace Microsoft.LiveFX.Client
             try
             {
                 this.PrepareAsyncUpdate(userState);
-                this.OnUpdateMediaResourceAsync(mediaResource, mimeType);
+                this.OnUpdateMediaResourceAsync(mediaResource, mimeType, false);
             }
             catch (Exception ex)
             {
@@ -575,18 +575,10 @@ namespace Microsoft.LiveFX.Client
         }
 
         /// <summary>
-        /// Updates the media resource during an asynchronous operation.
+        /// Updates the media resource during an asynchronous operation, closing the media stream
+        /// once the upload has finished when closeMediaResource is set.
         /// </summary>
         /// <param name="mediaResource">The media resource.</param>
-        private void OnUpdateMediaResourceAsync(Stream mediaResource, string mimeType)
-        {
-            this.OnUpdateMediaResourceAsync(mediaResource, mimeType, false);
-        }
-
-        /// <summary>
-        /// Updates the media resource during an asynchronous operation, optionally closing the
-        /// media stream once the upload has finished.
-        /// </summary>
         private void OnUpdateMediaResourceAsync(Stream mediaResource, string mimeType, bool closeMediaResource)
         {
             // Uploads to the staging area in the background; only once the link comes back is the
