@@ -2,7 +2,9 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.LiveFX.Client;
+using Microsoft.LiveFX.Client.Notification;
 using Microsoft.LiveFX.ResourceModel;
 using Xunit;
 
@@ -245,11 +247,28 @@ namespace Tests.Client
         {
             // The notification manager keeps an async operation open for its life; xunit's context would wait for it.
             SynchronizationContext.SetSynchronizationContext(null);
-            var watched = NewMeshObject(Connect("erin"), "Watched");
+            var env = Connect("erin");
+            var watched = NewMeshObject(env, "Watched");
             var notified = new ManualResetEvent(false);
             watched.News.ChangeNotificationReceived += (s, e) => notified.Set();
             Connect("erin").Mesh.MeshObjects.Entries.Single(o => o.Resource.Id == watched.Resource.Id).News.AddNewsMessage("Hello");
             Assert.True(notified.WaitOne(20000));
+
+            // The callback for a subscription that already exists may update it.
+            var manager = env.NotificationManager;
+            Uri feed = watched.Resource.NewsFeedLink;
+            Assert.NotNull(manager.CreateSubscription(feed, new SubscriptionResource()));
+            Assert.True(Task.Run(() => manager.CreateSubscriptionAsync(feed, new SubscriptionResource(), (s, c) => manager.UpdateSubscription(feed, s))).Wait(10000));
+
+            // A queue the service refuses fails each call in turn; none parks or waits for good.
+            using (var refused = new NotificationManager(new Uri(ServiceUrl), "expired-ticket", AuthenticationTokenType.UserToken))
+            {
+                for (int call = 0; call < 2; call++)
+                    Assert.Null(Wait(done => refused.CreateSubscriptionAsync(feed, new SubscriptionResource(), (s, c) => done(s == null ? null : new Exception("created")))));
+                var created = Task.Run(() => refused.CreateSubscription(feed, new SubscriptionResource()));
+                Assert.True(created.Wait(10000));
+                Assert.Null(created.Result);
+            }
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace Microsoft.LiveFX.Client.Notification {
     internal sealed class NotificationManager : IDisposable {
         private NotificationQueueResource notificationQueue;
         /// <summary>
-        /// creatingNotificationQueue is set while an asynchronous queue creation is pending.
+        /// creatingNotificationQueue is set while a queue creation is pending.
         /// readingNotification stops a timer tick from starting a poll while the previous poll is
         /// still waiting for its acknowledgement.
         /// </summary>
@@ -38,7 +38,7 @@ namespace Microsoft.LiveFX.Client.Notification {
         private Dictionary<Uri, SubscriptionResource> subscriptions;
         /// <summary>
         /// Subscriptions requested while the queue is still being created, held with their
-        /// callbacks. The map is created lazily and emptied once the queue exists.
+        /// callbacks. The map is created lazily and emptied once the creation ends.
         /// </summary>
         private Dictionary<Uri, SubscriptionToCreate> subscriptionsToCreate;
         /// <summary>
@@ -48,8 +48,8 @@ namespace Microsoft.LiveFX.Client.Notification {
         private ReaderWriterLock syncObj;
         private Uri baseUri;
         /// <summary>
-        /// Starts unsignalled and is set when the asynchronous queue creation succeeds, releasing
-        /// any synchronous CreateSubscription call waiting on it.
+        /// Reset when a queue creation starts and set when it ends, whether or not it succeeded,
+        /// releasing any synchronous CreateSubscription call waiting on it.
         /// </summary>
         private ManualResetEvent createNotificationQueueCompleteEvent;
         private bool disposed;
@@ -187,17 +187,30 @@ namespace Microsoft.LiveFX.Client.Notification {
 			}
 
 			bool notificationQueueExistsOrPending = false, createNotificationQueueInProgress = false;
-			syncObj.AcquireReaderLock(Timeout.Infinite);
+			syncObj.AcquireWriterLock(Timeout.Infinite);
 			// The flag is true when the queue exists or is being created. Only when both are false
-			// does this call create the queue itself.
+			// does this call create the queue itself, and it marks the creation as in progress under
+			// the same lock, so concurrent callers wait for it or park their requests.
 			notificationQueueExistsOrPending = (notificationQueue != null || creatingNotificationQueue);
 			createNotificationQueueInProgress = (notificationQueue == null && creatingNotificationQueue);
-			syncObj.ReleaseReaderLock();
+			if (!notificationQueueExistsOrPending) {
+				creatingNotificationQueue = true;
+				createNotificationQueueCompleteEvent.Reset();
+			}
+			syncObj.ReleaseWriterLock();
 
 			if (!notificationQueueExistsOrPending) {
 				// Creates the queue synchronously. If the server returns nothing,
 				// notificationQueue stays null and the method returns null.
-				CreateNotificationQueue(new NotificationQueueResource());
+				try {
+					CreateNotificationQueue(new NotificationQueueResource());
+				} finally {
+					syncObj.AcquireWriterLock(Timeout.Infinite);
+					creatingNotificationQueue = false;
+					createNotificationQueueCompleteEvent.Set();
+					syncObj.ReleaseWriterLock();
+				}
+				CreatePendingSubscriptions(CreateRequestContext(typeof(SyndicationItem)));
 			} else if (createNotificationQueueInProgress) {
 				// if started creating a notification queue, wait for it to be created before
 				// proceeding with subscription creation.
@@ -226,34 +239,36 @@ namespace Microsoft.LiveFX.Client.Notification {
 				throw new ArgumentNullException("subscription");
 			}
 
-			bool notificationQueueExistsOrPending = false, createNotificationQueueInProgress = false;
+			bool notificationQueueExistsOrPending = false, createNotificationQueueInProgress = false, subscriptionExists;
 			SubscriptionResource existingSubscription = null;
 
 			try {
-				syncObj.AcquireReaderLock(Timeout.Infinite);
-				// An existing subscription is reported at once, on the calling thread, with a
-				// fresh context rather than one from a server response.
-				if (subscriptions.TryGetValue(resourceLink, out existingSubscription)) {
-					// subscription already exist.
-					SyndicationOperationContext context = CreateRequestContext(typeof(SyndicationItem));
-					callback(existingSubscription, context);
-					return;
-				}
-
+				syncObj.AcquireWriterLock(Timeout.Infinite);
+				subscriptionExists = subscriptions.TryGetValue(resourceLink, out existingSubscription);
 				notificationQueueExistsOrPending = (notificationQueue != null || creatingNotificationQueue);
 				createNotificationQueueInProgress = (notificationQueue == null && creatingNotificationQueue);
+				// Setting this flag under the same writer lock as the check makes concurrent callers
+				// take the pending branch below instead of creating a second queue.
+				if (!subscriptionExists && !notificationQueueExistsOrPending) {
+					creatingNotificationQueue = true;
+					createNotificationQueueCompleteEvent.Reset();
+				}
 			} finally {
-				syncObj.ReleaseReaderLock();
+				syncObj.ReleaseWriterLock();
+			}
+
+			// An existing subscription is reported at once, on the calling thread, with a
+			// fresh context rather than one from a server response. The lock is released first,
+			// so the callback may call back into this manager.
+			if (subscriptionExists) {
+				// subscription already exist.
+				SyndicationOperationContext context = CreateRequestContext(typeof(SyndicationItem));
+				callback(existingSubscription, context);
+				return;
 			}
 
 			if (!notificationQueueExistsOrPending) {
 				// create notificatoin queue first.
-
-				syncObj.AcquireWriterLock(Timeout.Infinite);
-				// Setting this flag under the writer lock makes concurrent callers take the
-				// pending branch below instead of creating a second queue.
-				creatingNotificationQueue = true;
-				syncObj.ReleaseWriterLock();
 
 				NotificationQueueResource queue = new NotificationQueueResource();
 				Action<SyndicationOperationContext> createQueueCallback = delegate(SyndicationOperationContext responseContext) {
@@ -263,49 +278,40 @@ namespace Microsoft.LiveFX.Client.Notification {
 						// The caller's own subscription is sent first, before the parked ones
 						// are drained.
 						CreateOrUpdateSubscriptionAsync(resourceLink, subscription, true, callback);
-
-						try {
-							syncObj.AcquireWriterLock(Timeout.Infinite);
-							// Drains every request parked while creation was pending. Each one
-							// is re-pointed at the new queue and sent with its own callback,
-							// and the map is then cleared under the same writer lock.
-							if (subscriptionsToCreate != null && subscriptionsToCreate.Count > 0) {
-								foreach (Uri pendingLink in subscriptionsToCreate.Keys) {
-									SubscriptionToCreate pending = subscriptionsToCreate[pendingLink];
-									pending.subscription.NotificationQueueLink = notificationQueue.SelfLink;
-									CreateOrUpdateSubscriptionAsync(pendingLink, pending.subscription, true, pending.callback);
-								}
-							}
-							if (subscriptionsToCreate != null) {
-								subscriptionsToCreate.Clear();
-							}
-						} finally {
-							syncObj.ReleaseWriterLock();
-						}
 					} else {
 						// error creating notification queue.
 						callback(null, responseContext);
 					}
+					CreatePendingSubscriptions(responseContext);
 				};
 				CreateNotificationQueueAsync(queue, createQueueCallback);
 				return;
 			} else if (createNotificationQueueInProgress) {
 				// notification queue not yet created. Queue the subscription.
 
+				bool parked = false;
 				try {
 					syncObj.AcquireWriterLock(Timeout.Infinite);
-					if (subscriptionsToCreate == null) {
+					// A creation that ended since the check above has already handed on the
+					// parked requests, so this one is not parked and starts over from the check.
+					parked = creatingNotificationQueue;
+					if (parked && subscriptionsToCreate == null) {
 						subscriptionsToCreate = new Dictionary<Uri, SubscriptionToCreate>();
 					}
 
 					// Parks the request until the queue callback drains it. Dictionary.Add throws
 					// ArgumentException if the same link is already pending, and the finally still
 					// releases the lock.
-					subscriptionsToCreate.Add(resourceLink, new SubscriptionToCreate(subscription, callback));
+					if (parked) {
+						subscriptionsToCreate.Add(resourceLink, new SubscriptionToCreate(subscription, callback));
+					}
 				} finally {
 					syncObj.ReleaseWriterLock();
 				}
 
+				if (!parked) {
+					CreateSubscriptionAsync(resourceLink, subscription, callback);
+				}
 				return;
 			}
 
@@ -397,23 +403,23 @@ namespace Microsoft.LiveFX.Client.Notification {
 		private void CreateNotificationQueueAsync(NotificationQueueResource resource, Action<SyndicationOperationContext> callback) {
 			Uri queueUri = new Uri(baseUri, "Mesh/NotificationQueues/");
 			SyndicationOperationContext context = CreateRequestContext(typeof(SyndicationItem));
-			// Runs when the POST completes. On success it stores the queue, clears the in-progress
-			// flag and signals the event inside the lock's finally. The callback is invoked
-			// whether or not the request succeeded.
+			// Runs when the POST completes. On success it stores the queue; whatever the outcome it
+			// clears the in-progress flag and signals the event inside the lock's finally. The
+			// callback is invoked whether or not the request succeeded.
 			AtomPubClient.CreateEntryResourceAsync(queueUri, resource.ToSyndicationItem(), context, delegate(SyndicationItem result, SyndicationOperationContext responseContext) {
-				if (responseContext.WasOperationSuccessful) {
-					if (result == null) {
-						throw new InvalidOperationException("Create notification queue failed. Server returned null SyndicationItem");
-					}
+				try {
+					syncObj.AcquireWriterLock(Timeout.Infinite);
+					if (responseContext.WasOperationSuccessful) {
+						if (result == null) {
+							throw new InvalidOperationException("Create notification queue failed. Server returned null SyndicationItem");
+						}
 
-					try {
-						syncObj.AcquireWriterLock(Timeout.Infinite);
 						notificationQueue = new NotificationQueueResource(result);
-					} finally {
-						creatingNotificationQueue = false;
-						createNotificationQueueCompleteEvent.Set();
-						syncObj.ReleaseWriterLock();
 					}
+				} finally {
+					creatingNotificationQueue = false;
+					createNotificationQueueCompleteEvent.Set();
+					syncObj.ReleaseWriterLock();
 				}
 				callback(responseContext);
 			});
@@ -494,6 +500,34 @@ namespace Microsoft.LiveFX.Client.Notification {
 			}
 		}
 
+		/// <summary>
+		/// Hands on every request parked while the queue was being created: each one is re-pointed
+		/// at the new queue and sent with its own callback, or, when no queue was created, its
+		/// callback gets the failure. The map is emptied under the writer lock and the requests are
+		/// handed on after it is released.
+		/// </summary>
+		private void CreatePendingSubscriptions(SyndicationOperationContext responseContext) {
+			List<KeyValuePair<Uri, SubscriptionToCreate>> pendingSubscriptions = new List<KeyValuePair<Uri, SubscriptionToCreate>>();
+			try {
+				syncObj.AcquireWriterLock(Timeout.Infinite);
+				if (subscriptionsToCreate != null) {
+					pendingSubscriptions.AddRange(subscriptionsToCreate);
+					subscriptionsToCreate.Clear();
+				}
+			} finally {
+				syncObj.ReleaseWriterLock();
+			}
+
+			foreach (KeyValuePair<Uri, SubscriptionToCreate> pending in pendingSubscriptions) {
+				if (notificationQueue != null) {
+					pending.Value.subscription.NotificationQueueLink = notificationQueue.SelfLink;
+					CreateOrUpdateSubscriptionAsync(pending.Key, pending.Value.subscription, true, pending.Value.callback);
+				} else {
+					pending.Value.callback(null, responseContext);
+				}
+			}
+		}
+
 		private void StartTimers() {
 			// Both timers wait one full interval before their first tick, then repeat at that
 			// period on thread-pool threads.
@@ -565,6 +599,8 @@ namespace Microsoft.LiveFX.Client.Notification {
 					} else { // no notifications
 						readingNotification = false;
 					}
+				} else { // the poll failed; the next tick polls again
+					readingNotification = false;
 				}
 			});
 		}
@@ -588,7 +624,7 @@ namespace Microsoft.LiveFX.Client.Notification {
 				// cache is updated and SubscriptionChanged is posted for each one that succeeds.
 				subscription.NotificationQueueLink = notificationQueue.SelfLink;
 				CreateOrUpdateSubscriptionAsync(resourceLink, subscription, true, delegate(SubscriptionResource responseResource, SyndicationOperationContext context) {
-					if (context.WasOperationSuccessful && subscription != null) {
+					if (context.WasOperationSuccessful && responseResource != null) {
 						UpdateSubscriptionsCache(resourceLink, responseResource);
 
 						Action<SubscriptionResource> eventCallback = SubscriptionChanged;
