@@ -136,7 +136,7 @@ namespace Microsoft.LiveFX.ResourceModel.Scripting.Runtime
             
             // A property is dropped when it has a getter that is not public; a property with no
             // getter is kept.
-            if (info.GetGetMethod() != null && info.GetGetMethod().IsPublic == false)
+            if (info.GetGetMethod(true) != null && info.GetGetMethod(true).IsPublic == false)
             {
                 info = null;
             }
