@@ -76,6 +76,7 @@ namespace Tests.ResourceModel
                 ServiceDocumentResource.LoadFromAtom10(Written(doc.SaveAsAtom10)),
                 ServiceDocumentResource.LoadFromPlainOldXml(Written(doc.SaveAsPlainOldXml)),
                 ServiceDocumentResource.LoadFromJson(Saved(doc.SaveAsJson)),
+                ServiceDocumentResource.LoadFromAtom10(Written(ServiceDocumentResource.LoadFromPlainOldXml(Written(doc.SaveAsPlainOldXml)).SaveAsAtom10)),
             };
             foreach (var back in loaded)
             {

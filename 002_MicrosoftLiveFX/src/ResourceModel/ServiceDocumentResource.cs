@@ -303,8 +303,9 @@ namespace Microsoft.LiveFX.ResourceModel
         public void SaveAsAtom10(XmlWriter writer)
         {
             // Writes the document kept from construction; the link fields and expansions held here
-            // are not written back into it.
-            this.underlyingDocument.WriteTo(writer);
+            // are not written back into it. One read from plain XML or JSON has none and writes
+            // the document built from them.
+            (this.underlyingDocument ?? this.CreateServiceDocument()).WriteTo(writer);
         }
 
         /// <summary>
@@ -313,8 +314,36 @@ namespace Microsoft.LiveFX.ResourceModel
         /// <returns>An instance of the ServiceDocument</returns>
         public ServiceDocument ToServiceDocument()
         {
-            // Returns the same instance this object holds.
-            return this.underlyingDocument;
+            // Returns the same instance this object holds, or, when it was read from plain XML or
+            // JSON, a new one with a collection for each link and its expansion.
+            return this.underlyingDocument ?? this.CreateServiceDocument();
+        }
+
+        /// <summary>
+        /// Builds an Atom service document from the links and expansions: one workspace holding a
+        /// collection, titled as the constructor matches it, for each link that is set.
+        /// </summary>
+        private ServiceDocument CreateServiceDocument()
+        {
+            Workspace workspace = new Workspace();
+            foreach (KeyValuePair<string, Uri> link in new Dictionary<string, Uri> { { "Mesh", this.meshLink }, { "Profiles", this.profilesLink }, { "Contacts", this.contactsLink }, { "Script", this.scriptLink } })
+            {
+                if (link.Value != null)
+                {
+                    Microsoft.Web.AtomPub.ResourceCollection collection = new Microsoft.Web.AtomPub.ResourceCollection { Title = new TextSyndicationContent(link.Key), Link = Resource.GetAbsoluteUri(this.baseUri, link.Value) };
+                    ExpansionInfo expansion;
+                    if (this.expansions != null && this.expansions.TryGetValue(link.Value, out expansion))
+                    {
+                        collection.ElementExtensions.Add(Resource.CreateExpansionElementExtension(expansion));
+                    }
+
+                    workspace.Collections.Add(collection);
+                }
+            }
+
+            ServiceDocument document = new ServiceDocument { BaseUri = this.baseUri };
+            ((System.ServiceModel.Syndication.ServiceDocument)document).Workspaces.Add(workspace);
+            return document;
         }
 
         /// <summary>
