@@ -155,11 +155,12 @@ namespace Microsoft.LiveFX.ResourceModel.Query {
             }
             FilterQueryOptionExpression fqoe = null;
             // A second Where on the same set is merged. Where(a).Where(b) leaves one filter whose
-            // body is a AndAlso b, built over the parameters of the first filter.
+            // body is a AndAlso b, built over the parameters of the first filter, which take the
+            // place of b's own parameter.
             if (currentResourceSet.QueryOptions.ContainsKey(ResourceExpressionType.FilterQueryOption)) {
                 ValidationRules[ValidationRule.CanAddQueryOptions](mce.Arguments[0]);
                 fqoe = (FilterQueryOptionExpression)currentResourceSet.QueryOptions[ResourceExpressionType.FilterQueryOption];
-                var newExpr = Expression.MakeBinary(ExpressionType.AndAlso, fqoe.Predicate.Body, lambda.Body);
+                var newExpr = Expression.MakeBinary(ExpressionType.AndAlso, fqoe.Predicate.Body, new ParameterReplacer(lambda.Parameters[0], fqoe.Predicate.Parameters[0]).Visit(lambda.Body));
                 // Expression.Lambda takes a parameter array, so the existing parameters are copied
                 // out of the read-only collection.
                 var parameters = new ParameterExpression[fqoe.Predicate.Parameters.Count];
@@ -521,6 +522,23 @@ namespace Microsoft.LiveFX.ResourceModel.Query {
                 }
             }
             return baseResult;
+        }
+
+        /// <summary>
+        /// Puts one parameter in place of another throughout an expression.
+        /// </summary>
+        private sealed class ParameterReplacer : SyndicationExpressionVisitor {
+            private readonly ParameterExpression replaced;
+            private readonly ParameterExpression replacement;
+
+            internal ParameterReplacer(ParameterExpression replaced, ParameterExpression replacement) {
+                this.replaced = replaced;
+                this.replacement = replacement;
+            }
+
+            internal override Expression VisitParameter(ParameterExpression p) {
+                return p == this.replaced ? this.replacement : p;
+            }
         }
     }
 }
