@@ -299,7 +299,7 @@ namespace Microsoft.LiveFX.Client.Notification {
 						subscriptionsToCreate = new Dictionary<Uri, SubscriptionToCreate>();
 					}
 
-					// Parks the request until the queue callback drains it. Dictionary.Add throws
+					// Parks the request until the creation ends and hands it on. Dictionary.Add throws
 					// ArgumentException if the same link is already pending, and the finally still
 					// releases the lock.
 					if (parked) {
